@@ -1,0 +1,10 @@
+// Stand-in for Prism's modularity (Microsoft.Practices.Prism.Modularity), written for CortexTools3's Bootstrapper.
+namespace Microsoft.Practices.Prism.Modularity
+{
+    /// <summary>
+    /// A module of the application.
+    /// </summary>
+    public interface IModule
+    {
+    }
+}
