@@ -1,0 +1,9 @@
+namespace Aspen.Mvvm.ViewModel
+{
+    /// <summary>
+    /// View model of the advanced view.
+    /// </summary>
+    public class AdvancedViewModel
+    {
+    }
+}
