@@ -27,6 +27,8 @@ using CodeImageViewer.View;
 using CodeImageViewer.View.ExpandedMapCtrl;
 using CodeImageViewer.ViewModel;
 using CodeImageViewer.ViewModel.Hitmaps;
+using Cyotek.Windows.Forms;
+using DockStyle = System.Windows.Forms.DockStyle;
 
 namespace CodeImageViewer.Tools
 {

@@ -136,6 +136,9 @@ namespace CodeImageViewer.Tools
             Mouse.SetCursor(Cursors.Hand);
             if (e.ChangedButton == MouseButton.Left)
             {
+                // Ends the drag while start is still set, then builds the expanded map from it.
+                HandleEventWithScopeTool(sender, e, position);
+                scopeTool.SetupExpandedMapViewFromLastLayer(sender, position);
                 if (sender.Canvases.Count.Equals(0))
                 {
                     var shotName = sender.CurrentCanvas.EditedImage.FullName;
@@ -155,6 +158,8 @@ namespace CodeImageViewer.Tools
 
             Mouse.SetCursor(Cursors.Arrow);
             original = null;
+            if (e.ChangedButton == MouseButton.Left)
+                scopeTool.OnMouseUp(sender, e, position);
         }
 
         public override void OnMouseMove(CanvasViewModel sender, MouseEventArgs e, System.Windows.Point position)
@@ -184,7 +189,10 @@ namespace CodeImageViewer.Tools
                 // Right drags, and any move while the mode is not None, return here. This skips
                 // the repaint, the delta update and the previousCoordinates update.
                 if ((e.LeftButton == MouseButtonState.Pressed) && (mouseHandlingMode == MouseHandlingMode.None))
-                    scopeTool.OnMouseMove(sender, e, position);
+                {
+                    System.Windows.Point startPosition = start.Value, endPointFixed = position;
+                    FixSizeOfSelection(sender, e, position, ref endPointFixed, ref startPosition);
+                }
                 else
                     return;
 

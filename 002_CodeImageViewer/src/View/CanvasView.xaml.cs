@@ -83,8 +83,6 @@ namespace CodeImageViewer.View
             AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(editedImage_MouseDown), true);
             AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(editedImage_MouseUp), true);
             AddHandler(Mouse.MouseMoveEvent, new MouseEventHandler(editedImage_MouseMove), true);
-            zoomAndPanControl.KeyDown += ZoomAndPanControl_OnKeyDown;
-            zoomAndPanControl.KeyUp += ZoomAndPanControl_OnKeyUp;
             // Each Scroll event from this scroll source becomes one zoom step followed by a snap.
             AppViewModel.VScrollMemory.Scroll += VScrollMemory_Scroll;
         }
@@ -1277,9 +1275,9 @@ namespace CodeImageViewer.View
         private void ZoomAndPanControl_OnKeyUp(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.OemMinus)
-                ZoomIn();
-            if (e.Key == Key.OemPlus)
                 ZoomOut();
+            if (e.Key == Key.OemPlus)
+                ZoomIn();
         }
 
         /// <summary>

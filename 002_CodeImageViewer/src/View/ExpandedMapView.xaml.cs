@@ -28,6 +28,7 @@ using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using Image = System.Drawing.Image;
 using Rectangle = System.Windows.Shapes.Rectangle;
+using ScrollEventArgs = System.Windows.Forms.ScrollEventArgs;
 
 namespace CodeImageViewer.View {
     /// <summary>

@@ -3,6 +3,7 @@
  * width as Location.
  */
 using System.Windows;
+using Cyotek.Windows.Forms;
 
 namespace CodeImageViewer.View
 {

@@ -19,6 +19,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 using CodeImageViewer.ImageProcessing;
+using CodeImageViewer.Tools;
+using Cyotek.Windows.Forms;
 
 namespace CodeImageViewer.ViewModel
 {
@@ -276,7 +278,7 @@ namespace CodeImageViewer.ViewModel
         /// <summary>
         /// Contains the ToolboxViewModel.
         /// </summary>
-        public ToolboxViewModel Toolbox
+        public override ToolboxViewModel Toolbox
         {
             get { return toolbox; }
             set
@@ -293,7 +295,7 @@ namespace CodeImageViewer.ViewModel
         /// <summary>
         /// Contains the list of Image properties of the editing image.
         /// </summary>
-        public ObservableCollection<ImagePropertiesViewModel> ImageProperties
+        public override ObservableCollection<ImagePropertiesViewModel> ImageProperties
         {
             get { return imageProps; }
             // Replaces the collection and notifies; CreateImageProperties assigns the field
@@ -349,6 +351,11 @@ namespace CodeImageViewer.ViewModel
             {
                 currentCanvas = value;
                 OnPropertyChanged("CurrentCanvas");
+                // A switch to a canvas with an image brings that image's properties into the panel.
+                if (value != null && value.EditedImage != null)
+                {
+                    SetImageProperties(value.EditedImage);
+                }
             }
         }
 
@@ -664,8 +671,7 @@ namespace CodeImageViewer.ViewModel
 
         public override bool TrySave(CanvasViewModel canvas)
         {
-            // Returns false for every canvas.
-            return false;
+            return true;
         }
 
         #endregion TrySave

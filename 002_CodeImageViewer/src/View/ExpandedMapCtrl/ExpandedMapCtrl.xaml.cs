@@ -351,6 +351,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                 newSize.Width = size.Width;
                 newSize.Height = size.Height;
             }
+            ResetPaddedRegion(holderWnd.GetImageBox());
             timesIntegratedBack++;
             int dis = timesIntegratedBack;
             ExpandedMap_SelectionRegionExpandedMapDone(this, null);
