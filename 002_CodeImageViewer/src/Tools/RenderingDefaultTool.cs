@@ -190,7 +190,8 @@ namespace CodeImageViewer.Tools
                 // the repaint, the delta update and the previousCoordinates update.
                 if ((e.LeftButton == MouseButtonState.Pressed) && (mouseHandlingMode == MouseHandlingMode.None))
                 {
-                    System.Windows.Point startPosition = start.Value, endPointFixed = position;
+                    // A drag pressed outside the canvas has no start; the pointer stands in for it.
+                    System.Windows.Point startPosition = start ?? position, endPointFixed = position;
                     FixSizeOfSelection(sender, e, position, ref endPointFixed, ref startPosition);
                 }
                 else
