@@ -28,12 +28,12 @@ namespace Painting.Shapes
         }
 
         /// <summary>
-        /// Takes the bitmap as the back image and sizes the canvas to it.
+        /// Takes the bitmap as the back image. The canvas keeps the size its host gives it, so a
+        /// canvas the layout leaves without height stays hidden over the zoomable image.
         /// </summary>
         public void SetBackBMP(Bitmap bmp)
         {
             backBmp = bmp;
-            Size = bmp.Size;
             Invalidate();
         }
 
