@@ -136,9 +136,11 @@ namespace CodeImageViewer.Tools
             Mouse.SetCursor(Cursors.Hand);
             if (e.ChangedButton == MouseButton.Left)
             {
-                // Ends the drag while start is still set, then builds the expanded map from it.
+                // Ends the drag while start is still set, then builds the expanded map from it. Only
+                // a press that took the layer (original) also gave the kaleidoscope tool its start.
                 HandleEventWithScopeTool(sender, e, position);
-                scopeTool.SetupExpandedMapViewFromLastLayer(sender, position);
+                if (original != null)
+                    scopeTool.SetupExpandedMapViewFromLastLayer(sender, position);
                 if (sender.Canvases.Count.Equals(0))
                 {
                     var shotName = sender.CurrentCanvas.EditedImage.FullName;
