@@ -522,9 +522,8 @@ namespace CodeImageViewer.ViewModel
                 // The holder window is enlarged by 75 in height and 50 in width after it is shown.
                 holderWnd.Height += 75;
                 holderWnd.Width += 50;
-                // Gives the first canvas a layer from this instance's own file when that canvas
-                // has none.
-                CanvasAddNewLayer(this.File.FullName);
+                // Gives the first canvas a layer from the opened file when that canvas has none.
+                CanvasAddNewLayer(viewModelBox.File.FullName);
 
             }
             // Marks this instance as the locator's canvas view model, which switches the load path
