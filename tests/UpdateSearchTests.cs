@@ -85,6 +85,17 @@ namespace Tests
         }
 
         [Fact]
+        public async Task SoftwareAboveTheRunningVersionIsFoundForAModelWithNoFirmwareListing()
+        {
+            ServeSoftware("9.1.0");
+            var update = new UpdateCortexTools3SWFW();
+
+            Assert.True(await update.SearchForUpdateAsync("CR2600"));
+
+            Assert.Equal("9.1.0", update.VersionNumber);
+        }
+
+        [Fact]
         public async Task ListingThatCannotBeReadGivesNoUpdate()
         {
             ServeSoftware("0.9.0");

@@ -27,31 +27,31 @@ namespace CortexTools3
 
                 // the listings lie under the address, so it must end with a slash
                 var baseAddress = new Uri(serverAddress.EndsWith("/") ? serverAddress : serverAddress + "/");
-                using (var httpClient = new HttpClient())
-                {
-                    _swAssetListing = await ReadAssetListing<SoftwareAssetList>(httpClient, new Uri(baseAddress, "software.json"));
-                    _fwAssetListing = await ReadAssetListing<FirmwareAssetList>(httpClient, new Uri(baseAddress, "firmware/" + modelName + ".json"));
-                }
-
                 var curVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 string version;
                 string url;
-                var softwareAsset = GetLatestVersionSoftwareAssest(_swAssetListing);
-                if (softwareAsset != null && softwareAsset.VersionNumber > curVersion)
+                using (var httpClient = new HttpClient())
                 {
-                    version = softwareAsset.version;
-                    url = softwareAsset.url;
-                }
-                else
-                {
-                    var firmwareAsset = GetLatestVersionFirmwareAsset(_fwAssetListing, modelName, curVersion);
-                    if (firmwareAsset == null)
+                    _swAssetListing = await ReadAssetListing<SoftwareAssetList>(httpClient, new Uri(baseAddress, "software.json"));
+                    var softwareAsset = GetLatestVersionSoftwareAssest(_swAssetListing);
+                    if (softwareAsset != null && softwareAsset.VersionNumber > curVersion)
                     {
-                        return false;
+                        version = softwareAsset.version;
+                        url = softwareAsset.url;
                     }
+                    else
+                    {
+                        // the model's firmware listing is read only when no software update is found
+                        _fwAssetListing = await ReadAssetListing<FirmwareAssetList>(httpClient, new Uri(baseAddress, "firmware/" + modelName + ".json"));
+                        var firmwareAsset = GetLatestVersionFirmwareAsset(_fwAssetListing, modelName, curVersion);
+                        if (firmwareAsset == null)
+                        {
+                            return false;
+                        }
 
-                    version = firmwareAsset.version;
-                    url = firmwareAsset.url;
+                        version = firmwareAsset.version;
+                        url = firmwareAsset.url;
+                    }
                 }
 
                 var fileUri = new Uri(baseAddress, url);
