@@ -32,13 +32,13 @@ namespace Aspen.Mvvm.ViewModel
 
         /// <summary>
         /// Gets the command that stores the "Automatically check for updates" option; when checked
-        /// it searches for an update of the current reader and downloads it when the background
-        /// option is on.
+        /// it searches for an update of the reader selected in the list and downloads it when the
+        /// background option is on.
         /// </summary>
         public static ICommand OptionsAutomaticallySearchForFirmware { get; } = new RelayCommand(async isChecked =>
         {
             automaticallySearchForFirmware = (bool)isChecked;
-            if (automaticallySearchForFirmware && await update.SearchForUpdateAsync(CurrentDeviceSingleton.Single?.ModelName))
+            if (automaticallySearchForFirmware && await update.SearchForUpdateAsync(CodeDeviceViewModel.DownloadViewModel.CurrentDevice?.ModelName))
             {
                 updateDownloaded = false;
                 await DownloadFoundUpdate();
@@ -82,7 +82,8 @@ namespace Aspen.Mvvm.ViewModel
         }
 
         /// <summary>
-        /// Adds to the COM Ports menu a "VCOM &lt;ModelName&gt;" item for each collected model that has none yet.
+        /// Adds to the COM Ports menu a "VCOM &lt;ModelName&gt;" item for each model with a reader seen
+        /// only as its VCOM port (no device name) that has none yet.
         /// </summary>
         /// <param name="sender">The menu item clicked.</param>
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
@@ -93,7 +94,7 @@ namespace Aspen.Mvvm.ViewModel
                 return;
             }
 
-            var modelNames = CodeDeviceFactory.GetDeviceCollection.Values.Select(device => device.ModelName).Where(modelName => !string.IsNullOrEmpty(modelName)).Distinct();
+            var modelNames = CodeDeviceFactory.GetDeviceCollection.Values.Where(device => string.IsNullOrEmpty(device.DeviceName)).Select(device => device.ModelName).Where(modelName => !string.IsNullOrEmpty(modelName)).Distinct();
             foreach (var header in modelNames.Select(modelName => "VCOM " + modelName).ToList())
             {
                 if (comPortMenu.Items.OfType<MenuItem>().Any(menuItem => Equals(menuItem.Header, header)))
