@@ -1,8 +1,9 @@
-// Stand-in for the Aspen reader device layer: no reader hardware here. The COM ports are the
-// machine's own; the readers come from devices.txt (see CodeDeviceFactory).
+// Stand-in for the Aspen reader device layer: no reader hardware here, and it knows none of the
+// machine's ports. The readers come from devices.txt (see CodeDeviceFactory); the communication
+// interfaces are those of the readers connected as Vcom, so without devices.txt there are none.
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
+using System.Linq;
 
 namespace Aspen.Mvvm.Domain
 {
@@ -17,7 +18,7 @@ namespace Aspen.Mvvm.Domain
         public static event EventHandler HardwareChanged;
 
         /// <summary>
-        /// Gets the names of the serial ports found by the last UpdateComPorts.
+        /// Gets the interfaces found by the last UpdateComPorts: the DeviceInfo of each reader connected as Vcom.
         /// </summary>
         public static IReadOnlyList<string> CommInterfaces { get; private set; } = new string[0];
 
@@ -38,12 +39,12 @@ namespace Aspen.Mvvm.Domain
         }
 
         /// <summary>
-        /// Reads the serial ports and the readers again, then raises HardwareChanged.
+        /// Reads the readers and their interfaces again, then raises HardwareChanged.
         /// </summary>
         public void UpdateComPorts()
         {
-            CommInterfaces = SerialPort.GetPortNames();
             CodeDeviceFactory.ReadDevicesFile();
+            CommInterfaces = CodeDeviceFactory.GetDeviceCollection.Values.Where(device => device.ActualCommMode == CommMode.Vcom).Select(device => device.DeviceInfo).ToList();
             HardwareChanged?.Invoke(this, EventArgs.Empty);
         }
     }
