@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using CodeImageViewer.Tools;
 using Xunit;
@@ -10,6 +11,16 @@ namespace Tests
     /// </summary>
     public class HistogramTests
     {
+        /// <summary>
+        /// Unsorted bytes, and a 64x64 gradient (x + y) in scan order, with their minimum, median,
+        /// maximum, mean and population standard deviation.
+        /// </summary>
+        public static IEnumerable<object[]> Pictures => new[]
+        {
+            new object[] { new byte[] { 60, 20, 40, 10, 30, 40, 20, 40 }, 10, 30, 60, 32.5, 14.79 },
+            new object[] { Enumerable.Range(0, 64 * 64).Select(i => (byte)(i % 64 + i / 64)).ToArray(), 0, 63, 126, 63.0, 26.12 },
+        };
+
         [Fact]
         public void ToHistogramCountsEachValue()
         {
@@ -21,16 +32,28 @@ namespace Tests
             Assert.Equal(new[] { 1, 3, 1 }, counts.Values);
         }
 
-        [Fact]
-        public void HistogramOfImageBytesGivesMaxMeanAndChart()
+        [Theory]
+        [MemberData(nameof(Pictures))]
+        public void HistogramOfImageBytesGivesItsStatistics(byte[] imageData, int min, int median, int max, double mean, double stdDev)
         {
-            byte[] imageData = { 10, 20, 20, 30, 40, 40, 40, 60 };
+            var histogram = new Histogram(ref imageData, new Histogram());
+
+            Assert.Equal(min, histogram.Min);
+            Assert.Equal(median, histogram.Median);
+            Assert.Equal(max, histogram.Max);
+            Assert.Equal(mean, histogram.Mean);
+            Assert.Equal(stdDev, histogram.StdDev, 2);
+        }
+
+        [Fact]
+        public void PictureWithAWhiteBackgroundGetsAChartAFewHundredPixelsHigh()
+        {
+            // 640x480, 90% white, the rest a gray ramp
+            byte[] imageData = Enumerable.Range(0, 640 * 480).Select(i => i % 10 == 0 ? (byte)(i % 200) : (byte)255).ToArray();
 
             var histogram = new Histogram(ref imageData, new Histogram());
 
-            Assert.Equal(60, histogram.Max);
-            Assert.Equal(32.5, histogram.Mean);
-            Assert.NotNull(histogram.HistogramBitmap);
+            Assert.InRange(histogram.HistogramBitmap.Height, 300, 400);
         }
     }
 }

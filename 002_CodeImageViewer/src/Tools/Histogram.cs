@@ -179,7 +179,7 @@ namespace CodeImageViewer.Tools
             {
                 collectionPoints.Add((int)b);
                 unorderedBins.Add((float)b);
-                if (min > collectionPoints[d])
+                if (d == 0 || min > collectionPoints[d])
                 {
                     min = collectionPoints[d];
                 }
@@ -197,14 +197,14 @@ namespace CodeImageViewer.Tools
             if (d > 0)
             {
                 mean /= d;
-                // Index of the middle element in input order; d 5 gives index 2, and d 4 gives
-                // index 1.
+                // Index of the middle element of the sorted values; d 5 gives index 2, and d 4
+                // gives index 1.
                 var medianLocation = (int)Math.Ceiling((decimal)d / 2) - 1;
-                median = collectionPoints[medianLocation];
+                median = collectionPoints.OrderBy(value => value).ElementAt(medianLocation);
                 foreach (int t in collectionPoints)
                 {
-                    // Adds up squared differences from the mean; the sum is raised to at least 2
-                    // and then its square root is taken.
+                    // Adds up squared differences from the mean; the sum is raised to at least 2,
+                    // divided by the count, and then its square root is taken.
                     standardDev += Math.Pow((t - mean), 2);
                 }
 
@@ -213,7 +213,7 @@ namespace CodeImageViewer.Tools
                     standardDev = 2;
                 }
 
-                standardDev = Math.Sqrt(standardDev);
+                standardDev = Math.Sqrt(standardDev / d);
             }
 
             CreateBinsFromCollectionData();
@@ -234,7 +234,8 @@ namespace CodeImageViewer.Tools
 
             if (histogram.Count > 0)
             {
-                var image = histogram.ToBitmap();
+                // At most 3 pixels a count, so that the tallest bar stays within 300 pixels.
+                var image = histogram.ToBitmap(Math.Min(3f, 300f / histogram.Values.Max()));
                 this.bins = histogram;
                 this.num_binsB = true;
                 this.num_bins = histogram.Count;
