@@ -1,10 +1,11 @@
 /*
  * Opens image files into one-layer EditedImages and renders every edit. It reads binary (P5) and
  * ASCII (P2) PGM files itself, as 8-bit gray at 96 dpi with samples scaled from maxval to 255, and
- * leaves every other format to WPF's decoders; files are read whole, so none stays locked. Temp
- * copies made by OpenCopy are queued for the expanded map views to delete. It also keeps the gray
- * bytes of the image last opened, which the histograms read through FileInfo(), and the current
- * image and image tab rectangles.
+ * leaves every other format to WPF's decoders, whose pixels it gives 96 dpi too, so that an
+ * image's size in device-independent units is its size in pixels; files are read whole, so none
+ * stays locked. Temp copies made by OpenCopy are queued for the expanded map views to delete. It
+ * also keeps the gray bytes of the image last opened, which the histograms read through
+ * FileInfo(), and the current image and image tab rectangles.
  */
 using System;
 using System.Collections.Concurrent;
@@ -141,7 +142,11 @@ namespace CodeImageViewer
             {
                 return ReadPgm(data);
             }
-            return BitmapFrame.Create(new MemoryStream(data), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            BitmapFrame frame = BitmapFrame.Create(new MemoryStream(data), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            int stride = (frame.PixelWidth * frame.Format.BitsPerPixel + 7) / 8;
+            var pixels = new byte[stride * frame.PixelHeight];
+            frame.CopyPixels(pixels, stride, 0);
+            return BitmapSource.Create(frame.PixelWidth, frame.PixelHeight, 96, 96, frame.Format, frame.Palette, pixels, stride);
         }
 
         /// <summary>
