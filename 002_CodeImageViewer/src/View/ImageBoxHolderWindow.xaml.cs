@@ -160,8 +160,8 @@ namespace CodeImageViewer.View
             Height = expandedheight + 10;
 
             originalFileOpened = fileOpened;
-            // Image.FromFile throws if the file is missing or is not a readable image, so
-            // construction fails in that case.
+            // The box loads a PNG copy of the file, so a PGM loads too; construction fails if the
+            // file is missing or is not a readable image.
             CreateWindowBoxWithEditImage(fileOpened,expandedwidth,expandedheight);
             
             IContainer container = expandedMap.Container;                        
@@ -498,14 +498,16 @@ namespace CodeImageViewer.View
         }
 
         /// <summary>
-        ///     Loads the image file into the image box and sizes the box to the given dimensions.
+        ///     Loads a PNG copy of the image file (ImageHelper.OpenCopy), which System.Drawing can
+        ///     read even when the file is a PGM, into the image box and sizes the box to the given
+        ///     dimensions.
         /// </summary>        
         public void CreateWindowBoxWithEditImage(string editedImageFileName, int width, int height)
         {
             expandedMap.SelectionMode = ImageBoxSelectionMode.Zoom;
             expandedMap.SetBounds(0, 0, width, height);
             expandedMap.Padding = new Padding(10);
-            expandedMap.Image = Image.FromFile(editedImageFileName);            
+            expandedMap.Image = Image.FromFile(ImageHelper.OpenCopy(new FileInfo(editedImageFileName), true).FullName);
 
             expandedMap.AutoScroll = true;
             expandedMap.Width = width + 20;
