@@ -69,6 +69,13 @@ namespace CodeImageViewer.Tools
 
         public override void OnMouseDown(CanvasViewModel sender, MouseButtonEventArgs e, System.Windows.Point position)
         {
+            // A press made by code without event arguments, as ExpandedMapView's zoom scroller
+            // makes, has no buttons to read.
+            if (e == null)
+            {
+                return;
+            }
+
             // Set before the layer check, so a press that returns early still leaves start set.
             start = position;
 
