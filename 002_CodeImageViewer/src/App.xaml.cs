@@ -4,6 +4,7 @@
  * before the window is shown.
  */
 using System.Windows;
+using CodeImageViewer.ViewModel;
 
 namespace CodeImageViewer
 {
@@ -34,6 +35,14 @@ namespace CodeImageViewer
             if (e.Args.Length != 0)
             {
                 mainWindow.OpenFile(e.Args[0]);
+            }
+            else
+            {
+                // Without a file the base model becomes the first and current canvas and the
+                // locator's canvas, as OpenDefaultFile leaves it at the start with a file.
+                ViewModelLocator.BaseModel.Canvases.Add(ViewModelLocator.BaseModel);
+                ViewModelLocator.BaseModel.CurrentCanvas = ViewModelLocator.BaseModel;
+                ViewModelLocator.CanvasViewModel = ViewModelLocator.BaseModel;
             }
             mainWindow.Show();
         }

@@ -11,7 +11,8 @@ namespace CodeImageViewer.ViewModel
         public static AppViewModel BaseModel { get; } = new AppViewModel();
 
         /// <summary>
-        /// Null until ExpandedMapViewModel.OpenDefaultFile sets it.
+        /// Null until ExpandedMapViewModel.OpenDefaultFile, or App at a start without a file, sets it
+        /// to the base model.
         /// </summary>
         public static CanvasViewModel CanvasViewModel { get; set; }
     }
