@@ -46,14 +46,17 @@ namespace Tests
         }
 
         [Fact]
-        public void PictureWithAWhiteBackgroundGetsAChartAFewHundredPixelsHigh()
+        public void PictureWithAWhiteBackgroundGetsAChartAFewHundredPixelsHighWithItsWhiteBar()
         {
             // 640x480, 90% white, the rest a gray ramp
             byte[] imageData = Enumerable.Range(0, 640 * 480).Select(i => i % 10 == 0 ? (byte)(i % 200) : (byte)255).ToArray();
 
             var histogram = new Histogram(ref imageData, new Histogram());
 
-            Assert.InRange(histogram.HistogramBitmap.Height, 300, 400);
+            var chart = histogram.HistogramBitmap;
+            Assert.InRange(chart.Height, 300, 400);
+            // The white bar sits at leftPad (50) plus 255, as the smallest value is 0
+            Assert.Contains(Enumerable.Range(0, chart.Height), y => chart.GetPixel(50 + 255, y).ToArgb() != System.Drawing.Color.White.ToArgb());
         }
     }
 }
