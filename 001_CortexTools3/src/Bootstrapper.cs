@@ -109,7 +109,7 @@ namespace CortexTools3
             // Configure the module catalog.
             this.ConfigureModuleCatalog();
             // Set the window as the main window, and show it.
-            this.Shell = Application.Current.MainWindow;
+            Application.Current.MainWindow = (Window)this.Shell;
             Application.Current.MainWindow.Show();
         }
 
@@ -130,7 +130,7 @@ namespace CortexTools3
             {
                 moduleInitializer = CreateDelegateLocatorProvider();
             }
-            catalog.AddModule(typeof(IModule));
+            catalog.AddModule(typeof(ShellModule));
         }
 
         /// <summary>
@@ -141,16 +141,15 @@ namespace CortexTools3
         {
             ModuleInitializer moduleInitializer = null;
 
-            var shellInitDelegate = Delegate.CreateDelegate(typeof(InitializeShellDelegate), this, "GetShell", false);
-
             // Create the logger
             this.Logger = this.CreateLogger();
 
             // Create a container for outselves so it's always available for super duper easy use!
             this.Container = new UnityContainer();
 
-            // Set the delegate as the locator provider
-            ServiceLocator.SetLocatorProvider(shellInitDelegate as ServiceLocatorProvider);
+            // Set a locator over the container as the locator provider
+            var locator = new UnityContainerLocator(this.Container);
+            ServiceLocator.SetLocatorProvider(() => locator);
 
             // Setup up the module initializer
             if (ServiceLocator.IsLocationProviderSet)
@@ -163,6 +162,33 @@ namespace CortexTools3
 
         #endregion
 
+        #region nested types
 
+        /// <summary>
+        /// The shell's module; the shell holds the views, so it has nothing more to initialize.
+        /// </summary>
+        private class ShellModule : IModule
+        {
+        }
+
+        /// <summary>
+        /// Service locator that resolves from the bootstrapper's Unity container.
+        /// </summary>
+        private class UnityContainerLocator : IServiceLocator
+        {
+            private readonly IUnityContainer container;
+
+            public UnityContainerLocator(IUnityContainer container)
+            {
+                this.container = container;
+            }
+
+            public object GetService(Type serviceType)
+            {
+                return this.container.Resolve(serviceType);
+            }
+        }
+
+        #endregion
     }
 }

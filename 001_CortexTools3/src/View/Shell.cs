@@ -3,7 +3,7 @@ using System.Windows;
 namespace CortexTools3.View
 {
     /// <summary>
-    /// The shell the bootstrapper creates; InitializeShell replaces it with the main window.
+    /// The shell the bootstrapper creates; InitializeShell makes it the main window and shows it.
     /// </summary>
     public class Shell : Window
     {
