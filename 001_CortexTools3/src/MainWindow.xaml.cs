@@ -5,9 +5,9 @@
  * window command handler stores its ExecutedRoutedEventArgs in lastExecutedRoutedEventArgs and
  * sets trueMinimize; the StateChanged handler then reads both to decide whether a minimize was
  * asked for or must be turned into a restore or maximize. The close button, the SC_CLOSE message
- * and the Closing event all lead into Window_Closing, which honours WaitForExistingFWU only for
- * the real event, removes the hook, may delete files and ends the process unless the app is
- * restarting.
+ * and Close all raise the Closing event, whose handler Window_Closing cancels the close while
+ * WaitForExistingFWU is set, and otherwise removes the hook, may delete files and ends the
+ * process unless the app is restarting.
  */
 using System;
 using System.Collections.Generic;
@@ -134,8 +134,8 @@ namespace CortexTools3
 		private IntPtr _windowHandle;
 
 		/// <summary>
-		/// Thin user32 wrappers; only GetActiveWindow, RegisterWindowMessage and SetWindowLong are
-		/// called in this class.
+		/// Thin user32 wrappers; only RegisterWindowMessage and SetWindowLong are called in this
+		/// class.
 		/// </summary>
 		[DllImport("user32.dll", EntryPoint = "GetWindowLong")]
 		private static extern int GetWindowLong(IntPtr hWnd, int nIndex);
@@ -223,10 +223,6 @@ namespace CortexTools3
 		/// <summary>Initializes a new instance of the <see cref="MainWindow"/> class.</summary>
 		public MainWindow()
 		{
-			// At this point the window has no handle of its own yet, so the hook goes onto
-			// whichever window of this thread is active, if any, and only when
-			// CortexToolsSingleton.Context is set.
-			GetCurrentActiveWindow();
 			// PropertyChanged has no subscriber yet, so this assignment takes the SetProperty path
 			// of RaisePropertyChangedEvent; a null result would throw MissingFieldException there.
 			LanguageShortAccronym = Utility.SetCurrentLanguage();
@@ -241,8 +237,8 @@ namespace CortexTools3
 			DataContext = new CodeDeviceViewModel(new WpfDialogService(), new Services.WpfDLGService(this));
 			PerformStartupSetup();
 			GetCurrentSettings();
-			 // The handle is read in SourceInitialized because that is the first point where this
-			 // window's HWND exists.
+			 // The handle is read and hooked in SourceInitialized because that is the first point
+			 // where this window's HWND exists.
 			 this.SourceInitialized += MainWindow_SourceInitialized;
 		}
 
@@ -383,9 +379,8 @@ namespace CortexTools3
 			}
 
 			// Both devices must have been found; for example, with values [A named "", B named
-			// "X"] and current device "X", A becomes vcomDevice and B deviceWillbeSaved, but in
-			// the order [B, A] the loop returns at B with vcomDevice still null and the click
-			// returns false.
+			// "X"] in either order and current device "X", A becomes vcomDevice and B
+			// deviceWillbeSaved.
 			if (deviceWillbeSaved != null && vcomDevice != null && !_checkDeviceIsVCOM)
 			{
 				HandleMenuItemClickOnVcomDevice(itemSelected, vcomDevice);
@@ -447,14 +442,14 @@ namespace CortexTools3
 			}
 
 			(itemSelected as MenuItem).IsEnabled = false;
-			// Returns at the first device whose name matches the current one; only empty-named
-			// devices seen before that match can become vcomDevice.
+			// Takes the device whose name matches the current one and the first other empty-named
+			// device, wherever each stands in the collection.
 			foreach (CodeDevice device in CodeDeviceFactory.GetDeviceCollection.Values)
 			{
 				if (CurrentDeviceSingleton.Single.DeviceName == device.DeviceName)
 				{
 					deviceWillbeSaved = device;
-					return;
+					continue;
 				}
 
 				if (vcomDevice == null && string.IsNullOrEmpty(device.DeviceName))
@@ -689,13 +684,14 @@ namespace CortexTools3
 		{
 			_windowHandle = new WindowInteropHelper(this).Handle;
 			ClosedByXButtonOrAltF4 = false;
+			GetCurrentActiveWindow();
 		}
-		/// <summary>Gets the current active window.</summary>
+		/// <summary>Hooks this window's messages, only when CortexToolsSingleton.Context is set.</summary>
 		private void GetCurrentActiveWindow()
 		{
 			if (CortexToolsSingleton.Context != null)
 			{
-				IntPtr WinHandle = GetActiveWindow();
+				IntPtr WinHandle = _windowHandle;
 				if (WinHandle != IntPtr.Zero)
 				{
 					this.src = System.Windows.Interop.HwndSource.FromHwnd(WinHandle);
@@ -962,10 +958,8 @@ namespace CortexTools3
 		private void CommandBinding_Executed_Close(object sender, ExecutedRoutedEventArgs e)
 		{
 			e.Handled = true;
-			// Null arguments skip the WaitForExistingFWU check; unless the app is restarting,
-			// Environment.Exit inside Window_Closing ends the process before CloseWindow is
-			// reached.
-			Window_Closing(sender, null);
+			// The Closing event this raises runs Window_Closing, which cancels the close while
+			// WaitForExistingFWU is set.
 			SystemCommands.CloseWindow(this);
 		}
 
@@ -1136,13 +1130,15 @@ namespace CortexTools3
 			}
 			else if (Storyboard.Contains("Hide"))
 			{
-				// A new Completed handler is attached on every hide, each setting the same
-				// visibilities.
-				sb.Completed += (object o, EventArgs s) =>
+				// The Completed handler attached on each hide removes itself when it runs.
+				EventHandler hidden = null;
+				hidden = (object o, EventArgs s) =>
 					{
+						sb.Completed -= hidden;
 						btnHide.Visibility = Visibility.Hidden;
 						btnShow.Visibility = Visibility.Visible;
 					};
+				sb.Completed += hidden;
 			}
 
 			// Begin targets the given panel, which is how the target-less storyboards find the
@@ -1181,25 +1177,25 @@ namespace CortexTools3
 			}
 
 			// On the AutoPlay query, zero is written at index 0 of the window, the id is reset for
-			// registration on the next call and zero is returned.
+			// registration on the next call and the handled result TRUE cancels AutoPlay.
 			if (msg == queryCancelAutoPlay)
 			{
 				SetWindowLong(hWnd, 0, 0);
 				queryCancelAutoPlay = 0;
-				return new IntPtr(0);
+				handled = true;
+				return new IntPtr(1);
 			}
 
 			// A close from the system menu, the X button or Alt+F4 arrives as WM_SYSCOMMAND with
 			// SC_CLOSE.
 			if (msg == WM_SYSCOMMAND && wParam.ToInt32() == SC_CLOSE)
 			{
+				// The message goes on to WPF, whose Closing event runs Window_Closing, so the close
+				// can still be cancelled while WaitForExistingFWU is set.
 				ClosedByXButtonOrAltF4 = true;
-				// Because the arguments are null, WaitForExistingFWU is not consulted, and unless
-				// the app is restarting the process exits before WPF raises its own Closing event.
-				this.Window_Closing(this, null);
 			}
 
-			// handled stays false, so WPF passes every message on to its normal processing.
+			// handled stays false, so WPF passes every other message on to its normal processing.
 			return new IntPtr(msg);
 		}
 		/// <summary>Handles the Closing event of the Window control.</summary>
@@ -1207,8 +1203,8 @@ namespace CortexTools3
 		/// <param name="e">The <see cref="CancelEventArgs"/> instance containing the event data.</param>
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
-			// Only the real Closing event carries arguments; direct calls pass null and always run
-			// the full close path.
+			// A call without arguments skips the WaitForExistingFWU check and runs the full close
+			// path.
 			if (e != null)
 			{
 				// Cancels the close while WaitForExistingFWU is true and stops before any cleanup.
