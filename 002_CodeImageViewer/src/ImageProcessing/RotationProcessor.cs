@@ -1,7 +1,8 @@
 /*
  * Rotates the current layer by the step chosen in RotationSettings. Process maps the checked radio
- * button to an angle, and CreateRenderImage renders the layer through that RotateTransform about
- * the image centre. The output keeps the old pixel size and gets a gray outline.
+ * button to an angle, and CreateRenderImage renders the layer through that RotateTransform: about
+ * the image centre for 180, and into an output of swapped width and height for a quarter turn. The
+ * output gets a gray outline.
  */
 using System.Windows;
 using System.Windows.Media;
@@ -20,8 +21,8 @@ namespace CodeImageViewer.ImageProcessing
 
       settings.WindowStartupLocation = WindowStartupLocation.CenterOwner;
       settings.WindowStyle = WindowStyle.ThreeDBorderWindow;
-      // Marks the quarter turns, 90 and 270, for which CreateRenderImage recomputes the outline's
-      // proportions; 180 leaves it false.
+      // Marks the quarter turns, 90 and 270, for which CreateRenderImage swaps the target's sides
+      // and recomputes the outline's proportions; 180 leaves it false.
       var doingRotation = false;
 
       if (settings.ShowDialog() == true)
@@ -60,8 +61,10 @@ namespace CodeImageViewer.ImageProcessing
 
       if (doingRotation)
       {
-        rotation.CenterX = (image.Width / 2);
-        rotation.CenterY = (image.Height / 2);
+        // Turning about (h/2, h/2) for 90, or (w/2, w/2) for 270, puts the turned layer at the
+        // origin of the swapped target below.
+        rotation.CenterX = (rotation.Angle == 90 ? Height : Width) / 2;
+        rotation.CenterY = rotation.CenterX;
         // For a 400 by 200 layer the ratios are 0.5 and 2, so Width becomes image.Width times 0.5
         // and Height becomes image.Height times 2: 200 by 400 when both sizes agree.
         var hnw_ratio = Height / Width;
@@ -75,8 +78,8 @@ namespace CodeImageViewer.ImageProcessing
         else
 
         {
-          Height = image.Height * hnw_ratio;
-          Width = image.Width * wnh_ratio;
+          Height = image.Height * wnh_ratio;
+          Width = image.Width * hnw_ratio;
         }
       }
       else
@@ -85,9 +88,9 @@ namespace CodeImageViewer.ImageProcessing
         rotation.CenterY = (image.Height / 2);
       }
 
-      // The target keeps the unrotated width and height; Width and Height above only size the
+      // A quarter turn swaps the target's width and height; Width and Height above only size the
       // outline, which is drawn at 1.5 times them.
-      image.CurrentLayer.Image = ImageHelper.CreateRenderTarget((int)image.CurrentLayer.Image.Width, (int)image.CurrentLayer.Image.Height, (visual, context) =>
+      image.CurrentLayer.Image = ImageHelper.CreateRenderTarget((int)(doingRotation ? image.CurrentLayer.Image.Height : image.CurrentLayer.Image.Width), (int)(doingRotation ? image.CurrentLayer.Image.Width : image.CurrentLayer.Image.Height), (visual, context) =>
       {
         context.DrawImage(image.CurrentLayer.Image, new Rect(0, 0, image.CurrentLayer.Image.Width, image.CurrentLayer.Image.Height));
         visual.Transform = rotation;
