@@ -72,9 +72,9 @@ namespace CodeImageViewer.Tools
         }
         public System.Windows.Media.Imaging.BitmapSource CreateCroppedBitmap(System.Windows.Media.Imaging.BitmapSource srcImg)
         {
-            // Width and Height are device-independent units truncated to int, so the crop starts
-            // at the origin and spans the whole source in those units.
-            var gest = new Int32Rect { X = 0, Y = 0, Width = (int)srcImg.Width, Height = (int)srcImg.Height };
+            // Width and Height are the source's pixel size, so the crop starts at the origin and
+            // spans the whole source whatever its resolution.
+            var gest = new Int32Rect { X = 0, Y = 0, Width = srcImg.PixelWidth, Height = srcImg.PixelHeight };
             return new System.Windows.Media.Imaging.CroppedBitmap(srcImg, gest);
         }
         public BitmapSource CreateImageGeometry()
@@ -130,6 +130,8 @@ namespace CodeImageViewer.Tools
             var pxFormat = srcImg.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed ? System.Drawing.Imaging.PixelFormat.Format8bppIndexed : System.Drawing.Imaging.PixelFormat.Format24bppRgb;
             var srcData = srcImg.LockBits(new Rectangle(0, 0, bmpWidth, bmpHeight), ImageLockMode.ReadOnly, pxFormat);
             Bitmap copyImg = new Bitmap(copyWidth, copyHeight, pxFormat);
+            // The indexed copy takes the source's colours.
+            if (pxFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed) copyImg.Palette = srcImg.Palette;
             var dstData = copyImg.LockBits(new Rectangle(0, 0, copyWidth, copyHeight), ImageLockMode.ReadWrite, pxFormat);
 
             int srcStride = srcData.Stride;
@@ -165,15 +167,15 @@ namespace CodeImageViewer.Tools
             var endP = new System.Drawing.Point((int)end.X, (int)end.Y);
             var f = false;
             // Swaps the points when end is right of or below start on either axis. Example: start
-            // (50,40), end (120,90) gives startP (120,90) and endP (50,40), so rect is
-            // (120,90,50,40).
+            // (50,40), end (120,90) gives startP (120,90) and endP (50,40); rect spans the two
+            // corners either way, (50,40,70,50).
             if (start.X < end.X || start.Y < end.Y)
             {
                 startP = new System.Drawing.Point((int)end.X, (int)end.Y);
                 endP = new System.Drawing.Point((int)start.X, (int)start.Y);
                 f = true;
             }
-            rect = new System.Drawing.Rectangle(startP, new System.Drawing.Size(endP.X, endP.Y));
+            rect = System.Drawing.Rectangle.FromLTRB(Math.Min(startP.X, endP.X), Math.Min(startP.Y, endP.Y), Math.Max(startP.X, endP.X), Math.Max(startP.Y, endP.Y));
 
             CreateImageGeometry();
 
