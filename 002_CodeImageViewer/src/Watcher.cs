@@ -55,6 +55,12 @@ namespace CodeImageViewer
         public ApiHelper.RECT RectangularForWindow { get; set; }
         ApiHelper.RECT _tabtipRect;
         HwndSource src;
+        const uint WM_CLOSE = 0x0010;
+
+        [DllImport("user32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
         /// <summary>
         /// Pins the list so the static callback signature can recover it from lParam; the finally
         /// block frees the handle even if enumeration throws, and a window with no children yields
@@ -81,9 +87,8 @@ namespace CodeImageViewer
             return childHandles;
         }
         /// <summary>
-        /// Takes the child close path only when the preview window has children, then calls
-        /// SetWindowLong on the active window and clears the message id so it is registered again
-        /// later.
+        /// Takes the child close path only when the preview window has children, then posts
+        /// WM_CLOSE to the active window and clears the message id so it is registered again later.
         /// </summary>
         public void CloseWindow(string name)
         {
@@ -93,7 +98,7 @@ namespace CodeImageViewer
                 CloseChildWindow(currentWindow);
             }
 
-            ApiHelper.SetWindowLong(currentWindow, 0, 0);
+            PostMessage(currentWindow, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
             queryCancelAutoPlay = 0;
         }
         private void CloseChildWindow(IntPtr currentWindow)
@@ -150,7 +155,7 @@ namespace CodeImageViewer
 
             if (hwnd != IntPtr.Zero)
             { 
-                string s = HwndSource.FromHwnd(hwnd).RootVisual.ToString();
+                string s = HwndSource.FromHwnd(hwnd)?.RootVisual.ToString();
 
                 int nChars = 256;
                 m_Titles.Add(s);
@@ -319,7 +324,7 @@ namespace CodeImageViewer
                 threadIdThatCreatesWindow, true);
             if (attachedThreadInput)
             {
-                ApiHelper.SetFocus(ApiHelper.GetFocus());
+                ApiHelper.SetFocus(mainWindowHandle);
                
                 ApiHelper.AttachThreadInput(ApiHelper.GetCurrentThreadId(),
                 threadIdThatCreatesWindow, false);
