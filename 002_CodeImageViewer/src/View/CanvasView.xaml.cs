@@ -792,10 +792,11 @@ namespace CodeImageViewer.View
                 }
                 else if (mouseHandlingMode == MouseHandlingMode.UsingVScrollBar && mouseButtonDown == MouseButton.Left && e.ChangedButton == MouseButton.Left && e.ButtonState == MouseButtonState.Released)
                 {
-                    // A left release in vertical bar mode scrolls to a fixed offset of 120 and
-                    // returns, keeping the mode and the capture.
+                    // A left release in vertical bar mode scrolls to a fixed offset of 120,
+                    // releases the capture and returns, keeping the mode for the view's handler.
                     scroller.InvalidateScrollInfo();
                     scroller.ScrollToVerticalOffset(120);
+                    zoomAndPanControl.ReleaseMouseCapture();
                     e.Handled = true;
                     return;
                 }
@@ -1173,14 +1174,15 @@ namespace CodeImageViewer.View
             }
             // X values above 10 lose 10, then a movement size above 10 shrinks X further. Example:
             // X 300 and size 120 give 290, then 170. Example: X 100 becomes 90; since 120 is at
-            // least 45, halving gives 60, and 90 exceeds 60, so X becomes 61.
+            // least 45, halving gives 60, and 90 exceeds 60, so X becomes 61. The size shrinks no
+            // further than 2, so an X of 2 or less, or a negative X, loses 2.
             if (mouseUpPoint.X > 10)
                 mouseUpPoint.X -= 10;
 
             if (movementSize.CompareTo(10) > 0)
             {
                 if (movementSize >= mouseUpPoint.X/2)
-                    while (movementSize > mouseUpPoint.X/2)
+                    while (movementSize > mouseUpPoint.X/2 && movementSize > 2)
                     {
                         var newMovementSize = movementSize/2;
                         if ((newMovementSize >= 2) && (mouseUpPoint.X > newMovementSize))
