@@ -277,10 +277,10 @@ namespace CodeImageViewer.View
                         ? ScrollBarVisibility.Disabled
                         : ScrollBarVisibility.Auto;
 
-                    // A grown height with the extent equal to the viewport means all content is
+                    // A height change with the extent equal to the viewport means all content is
                     // visible; otherwise a width change with the whole width visible goes to the
                     // width check.
-                    if (changeHeight > 0 && e.ExtentHeight == viewportHeight)
+                    if (changeHeight != 0 && e.ExtentHeight == viewportHeight)
                     {
                         // has no more height, because cannot outgrow the forms.RectangleBox
                         CheckHeightResize(e);
@@ -303,9 +303,9 @@ namespace CodeImageViewer.View
                 GetImageViewPort();
                 e.Handled = true;
             }
-            else
+            else if (!hasMouseHandlerAdded)
             {
-                // the window has not loaded yet, so attach the mouse handlers
+                // the window has not loaded yet, so attach the mouse handlers, once
                 expandedMap.MouseUp += ExpandedMap_MouseUp;
                 expandedMap.MouseDown += ExpandedMap_MouseDown;
                 hasMouseHandlerAdded = true;
@@ -343,13 +343,13 @@ namespace CodeImageViewer.View
             int bot = paddingVaules.Bottom == 0 ? 1 : paddingVaules.Bottom;
 
             // With padding 10 and a region at (50,40) of 100 by 80, the result is at (40,30) and
-            // 110 by 90, because width and height grow only by the right and bottom padding.
+            // 120 by 100, because width and height grow by the padding on both sides.
             expandedMap.SelectionRegion = new RectangleF
                                               {
                                                   X = region.X - left,
                                                   Y = region.Y - top,
-                                                  Height = region.Height + bot,
-                                                  Width = region.Width + right
+                                                  Height = region.Height + top + bot,
+                                                  Width = region.Width + left + right
                                               };
 
             if (!String.IsNullOrEmpty(originalFileOpened))
@@ -507,7 +507,8 @@ namespace CodeImageViewer.View
             expandedMap.SelectionMode = ImageBoxSelectionMode.Zoom;
             expandedMap.SetBounds(0, 0, width, height);
             expandedMap.Padding = new Padding(10);
-            expandedMap.Image = Image.FromFile(ImageHelper.OpenCopy(new FileInfo(editedImageFileName), true).FullName);
+            // Read through memory, so the copy is not kept locked and can be deleted.
+            expandedMap.Image = Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageHelper.OpenCopy(new FileInfo(editedImageFileName), true).FullName)));
 
             expandedMap.AutoScroll = true;
             expandedMap.Width = width + 20;
