@@ -35,7 +35,7 @@ namespace CodeImageViewer.View
         {
             var textBoxBinding = new Binding
             {
-                ElementName = "textbox1",
+                Source = this,
                 Mode = (BindingMode) Enum.Parse(typeof(BindingMode), mode),
                 Path = new PropertyPath("TextBoxWidth"),
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
@@ -59,6 +59,7 @@ namespace CodeImageViewer.View
                 // The text box stays 50 narrower than the window; a window 600 wide gives 550.
                 TextBoxWidth = Width - 50;
                 textbox1.Width = TextBoxWidth;
+                textbox1.GetBindingExpression(MaxWidthProperty)?.UpdateTarget();
             }
         }
     }
