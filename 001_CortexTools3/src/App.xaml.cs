@@ -12,7 +12,8 @@ namespace CortexTools3
         {
             // Set before MainWindow exists: GetCurrentActiveWindow hooks only while it is set.
             CortexToolsSingleton.Context = this;
-            // The constructor runs the conflict check and closes the splash when the user declines.
+            // The constructor runs the conflict check and closes the splash when the user declines or
+            // a conflicting program cannot be closed.
             var splash = new SplashScreen(typeof(CortexTools).Assembly, "Images/Splash.png");
             try
             {

@@ -88,12 +88,15 @@ namespace CortexTools3
                         {
                             // may fail due to cancel or may lasck the priviliige to close a specific othre process...
                             MessageBox.Show("There was a problem closing one of the processes that cannot be running parallel to this application, so this application is being forced to close itself down.\n\r\nHere is the error message : " + ex.Message + "\r\n", "Closing CortexTools2");
+                            // the closed splash cannot be shown, so the start ends the program
                             this.Close();
+                            return;
                         }
                     }
                     else
                     {
                         this.Close();
+                        return;
                     }
                 }
             }
