@@ -27,7 +27,6 @@ using CodeImageViewer.ViewModel;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
 using Image = System.Drawing.Image;
-using Rectangle = System.Windows.Shapes.Rectangle;
 using ScrollEventArgs = System.Windows.Forms.ScrollEventArgs;
 
 namespace CodeImageViewer.View {
@@ -452,7 +451,7 @@ namespace CodeImageViewer.View {
         /// then every hidden layer of the returned image is removed.
         /// </summary>
         private void SetBaseLayerVisibleOnly() {
-            expandedMap.GetSelectedImage();
+            expandedMap.GetSelectedImage()?.Dispose();
             Image selectedImage = holderWnd.ImageSelected;
             if (selectedImage == null) {
                 return;
@@ -997,18 +996,24 @@ namespace CodeImageViewer.View {
         }
         /// <summary>
         /// Acts only when the sender is the image box, which means the call came through
-        /// ExpandedMap_MouseUp. The box's selected image is cloned into image1, and the
-        /// selectionRectangle field now refers to a new Rectangle of that image's size, which
-        /// CreateCroppedRectangle reads as the crop end. A zero distance on either axis stops here.
+        /// ExpandedMap_MouseUp. The box's selected image is cloned into image1, and the selection
+        /// rectangle takes that image's size, which CreateCroppedRectangle reads as the crop end.
+        /// No selected image, or a zero distance on either axis, stops here.
         /// </summary>
         private void editedImage_MouseUp(object sender, MouseButtonEventArgs e) {
             if (sender is Cyotek.Windows.Forms.ImageBox) {
                 Cyotek.Windows.Forms.ImageBox senderBox = sender as Cyotek.Windows.Forms.ImageBox;
-                Bitmap image = (Bitmap)senderBox.GetSelectedImage().Clone();
+                // Null when nothing is selected, as after a click without a drag.
+                Image selected = senderBox.GetSelectedImage();
+                if (selected == null) {
+                    return;
+                }
+                Bitmap image = (Bitmap)selected.Clone();
+                selected.Dispose();
                 this.image1.Source = CodeImageViewer.View.HistogramCtrl.HistogramCtrl.CreateBitmapSourceFromGdiBitmap(image);
-                this.selectionRectangle = new Rectangle() { Width = image.Width, Height = image.Height };
                 this.selectionRectangle.Width = image.Width;
                 this.selectionRectangle.Height = image.Height;
+                image.Dispose();
 
                 endPoint = GetMouseLocation(senderBox);
                 if ((endPoint.X - anchorPoint.X) == 0 || (endPoint.Y - anchorPoint.Y) == 0) {

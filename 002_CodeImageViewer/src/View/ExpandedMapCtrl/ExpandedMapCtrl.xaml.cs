@@ -1098,7 +1098,11 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             {
                 ImageBox boxSender = sender as ImageBox;
 
-                System.Drawing.Bitmap temp = (System.Drawing.Bitmap)boxSender.GetSelectedImage().Clone();
+                // Null when nothing is selected, as after a click without a drag.
+                DrawingImage selected = boxSender.GetSelectedImage();
+                System.Drawing.Bitmap temp = (System.Drawing.Bitmap)selected?.Clone();
+                selected?.Dispose();
+                temp?.Dispose();
 
                 endPoint = GetMouseLocation(boxSender);
 
