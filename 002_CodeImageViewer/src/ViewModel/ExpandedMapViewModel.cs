@@ -139,7 +139,7 @@ namespace CodeImageViewer.ViewModel
                     editedImage = new EditedImage();
                     editedImage.AddLayer();
 
-                    if (Uri.TryCreate("pack://application:,,,/Blank.png", UriKind.Relative, out var uriResult))
+                    if (Uri.TryCreate("pack://application:,,,/Blank.png", UriKind.Absolute, out var uriResult))
                     {
                         if (ExpandedMap == null)
                         {
@@ -147,7 +147,7 @@ namespace CodeImageViewer.ViewModel
                             {
                                 SelectionMode = Cyotek.Windows.Forms.ImageBoxSelectionMode.Zoom,
                                 AllowClickZoom = true,
-                                Image = System.Drawing.Image.FromFile(uriResult.LocalPath)
+                                Image = System.Drawing.Image.FromStream(Application.GetResourceStream(uriResult).Stream)
                             };
 
                             imageBox.ZoomToFit();
@@ -182,7 +182,7 @@ namespace CodeImageViewer.ViewModel
             }
             set
             {
-                name = FullName;
+                name = value;
             }
         }
 
@@ -450,6 +450,12 @@ namespace CodeImageViewer.ViewModel
                         {
                             current = ImageHelper.OpenFileFromExtendedMode(new FileInfo(defFilePath));
                         }
+                        // When both fail, a canvas with no image is returned, as for a failed load
+                        // below.
+                        if (current == null)
+                        {
+                            return new CanvasViewModel(null);
+                        }
                         CurrentCanvas.EditedImage.CurrentLayer.Image = current.Image;
                         CurrentCanvas.EditedImage.CurrentLayer.Name = "";
                         // The layer is named after the file without its extension plus two spaces
@@ -473,11 +479,11 @@ namespace CodeImageViewer.ViewModel
             int height = (recOpMap.Bottom - recOpMap.Top ) + 200;
             int width = (recOpMap.Right - recOpMap.Left ) + 200;
             var rect = new Rect(recOpMap.Left, recOpMap.Top, width, height);
-            if (height == 0 || width == 0)
+            if (recOpMap.Bottom == recOpMap.Top || recOpMap.Right == recOpMap.Left)
             {
                 rect = new Rect();
                 var miRec = ImageHelper.ImageTabClientArea;
-                rect.Location = new System.Windows.Point(miRec.Left, miRec.Right);
+                rect.Location = new System.Windows.Point(miRec.Left, miRec.Top);
                 rect.Width = miRec.Right - miRec.Left + 200;
                 rect.Height = miRec.Bottom - miRec.Top + 200;
             }
@@ -748,7 +754,7 @@ namespace CodeImageViewer.ViewModel
         public override void CreateImageProperties(EditedImage image, FileInfo fileInfo)
         {
             // A file named "Layer 1" is skipped and leaves the panel unchanged.
-            if(fileInfo != null && fileInfo.FullName.Equals("Layer 1"))
+            if(fileInfo != null && fileInfo.Name.Equals("Layer 1"))
             {
                 return;
             }
@@ -914,13 +920,13 @@ namespace CodeImageViewer.ViewModel
         void SetImageProperties(EditedImage image)
         {
             // Only files still on disk are handled. An uncached path builds new properties from a
-            // FileInfo made from the current layer name. A cached path is reloaded when the panel
-            // shows different text.
+            // FileInfo made from the image's path. A cached path is reloaded when the panel shows
+            // different text.
             if (System.IO.File.Exists(image.FullName) && allImageProperties != null )
             {
                 if( !allImageProperties.ContainsKey(image.FullName))
                 {
-                    CreateImageProperties(image, new FileInfo(image.CurrentLayer.Name));
+                    CreateImageProperties(image, new FileInfo(image.FullName));
                     return;
                 }
                 if ( ViewModelLocator.PropertiesViewModel.CurrentProperties != allImageProperties[image.FullName])
@@ -970,7 +976,7 @@ namespace CodeImageViewer.ViewModel
             displayRect = new Rect(displayOption.Left, displayOption.Top, width, height);
             displayRect = new Rect();
             var miRec = ImageHelper.ImageTabClientArea;
-            displayRect.Location = new System.Windows.Point(miRec.Left, miRec.Right);
+            displayRect.Location = new System.Windows.Point(miRec.Left, miRec.Top);
             displayRect.Width = miRec.Right - miRec.Left + 200;
             displayRect.Height = miRec.Bottom - miRec.Top + 200;
         }
@@ -985,8 +991,8 @@ namespace CodeImageViewer.ViewModel
                 fileExistsOpeningInBox = file != null ? true : false;
                 holderWnd = new ImageBoxHolderWindow();
             }
-            // An active holder window is closed before a new one replaces it.
-            if (holderWnd.IsActive)
+            // A shown holder window is closed before a new one replaces it.
+            if (holderWnd.IsLoaded)
             {
                 holderWnd.Close();
             }
