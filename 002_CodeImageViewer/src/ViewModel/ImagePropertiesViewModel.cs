@@ -32,6 +32,7 @@ namespace CodeImageViewer.ViewModel
         private string currentProperties = string.Empty;
         private string fileName;
         private string fileSize;
+        private System.Drawing.Image imageIcon;
         /// <summary>
         /// Both constructors replace slot 1; callers write slots 0 and 1 by index, so any
         /// replacement collection needs at least two entries.
@@ -67,7 +68,7 @@ namespace CodeImageViewer.ViewModel
                 imageProperties = "Image Properties\r\n";
             }
             fileName = info.FullName;
-            fileSize = string.Format("{0} bytes", info.Length);
+            fileSize = info.Length.ToString();
             displayCollection[1] = "\r\n"
                 + imageProperties 
                 + "\r\n<fileName>"
@@ -95,11 +96,12 @@ namespace CodeImageViewer.ViewModel
 
             set
             {
-                // Also raises BackBrush and BackPen, but BackBrush always returns the static brush
-                // built from the initial color.
+                // Also renews the shared BackBrush from the new color and raises BackBrush and
+                // BackPen.
                 if (value != backColor)
                 {
                     backColor = value;
+                    backBrush = new SolidColorBrush(value);
                     OnPropertyChanged("BackColor");
                     OnPropertyChanged("BackBrush");
                     OnPropertyChanged("BackPen");
@@ -148,9 +150,10 @@ namespace CodeImageViewer.ViewModel
         public override BitmapSource Icon => new BitmapImage(new System.Uri(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase), @"EditorIcons\document.png"), System.UriKind.RelativeOrAbsolute));
 
         /// <summary>
-        /// Loads a new image from fileName on every read.
+        /// Loads the image from fileName's bytes on the first read, so the file is not kept locked;
+        /// later reads return it until FullName names another file.
         /// </summary>
-        public System.Drawing.Image ImageIcon { get { return System.Drawing.Image.FromFile(fileName); } }
+        public System.Drawing.Image ImageIcon { get { return imageIcon ?? (imageIcon = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(fileName)))); } }
 
         public int ImageWidth { get; set; }
 
@@ -184,8 +187,7 @@ namespace CodeImageViewer.ViewModel
                 if (string.IsNullOrEmpty(value))
                 {
                     // Null or empty resets MaxSize to 0 and stores the two resource message lines
-                    // instead, raising no "CurrentProperties" notification; the window ends
-                    // Visible.
+                    // instead, raising "CurrentProperties"; the window ends Visible.
                     currentProperties = string.Empty;
                     MaxSize = 0.0;
                     OnPropertyChanged("MaxSize");
@@ -193,6 +195,7 @@ namespace CodeImageViewer.ViewModel
                     this.currentProperties = ResourceLibrary.LocalResources.ImageViewerRes.DisplayHistogramMsg
                          + System.Environment.NewLine
                          + ResourceLibrary.LocalResources.ImageViewerRes.DisplayHistogramSecondMsg;
+                    OnPropertyChanged("CurrentProperties");
                     WindowVisibility = System.Windows.Visibility.Visible;
                 }
             }
@@ -256,6 +259,7 @@ namespace CodeImageViewer.ViewModel
             set
             {
                 fileName = value;
+                imageIcon = null;
                 // The size is refreshed as a byte count only for an existing file; otherwise the
                 // previous size is kept.
                 if ( File.Exists(fileName) )
