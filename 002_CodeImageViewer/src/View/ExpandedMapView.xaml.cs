@@ -766,7 +766,7 @@ namespace CodeImageViewer.View {
         }
         /// <summary>
         /// Shows slot 0, keeps its image (or the current layer's image, if there is a current
-        /// layer), and puts the current layer into slot 0. With no current layer, a new layer is
+        /// layer), and moves the current layer into slot 0. With no current layer, a new layer is
         /// added carrying that image. The layers are then read again and slot 0 is renamed "Layer
         /// 1".
         /// </summary>
@@ -774,7 +774,9 @@ namespace CodeImageViewer.View {
             layers[0].Visible = true;
             System.Windows.Media.Imaging.BitmapSource layer0Image = layers[0].Image;
             layer0Image = (DataContext as CanvasViewModel).EditedImage.CurrentLayer == null ? layer0Image : (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Image;
-            layers[0] = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
+            if ((DataContext as CanvasViewModel).EditedImage.CurrentLayer != null) {
+                (DataContext as CanvasViewModel).EditedImage.MoveCurrentLayer(0);
+            }
             ImageLayer curr = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
             bool needNoPath = false;
             if (curr == null) {

@@ -894,8 +894,8 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         }
 
         /// <summary>
-        /// Writes the current layer into slot 0, replacing what was there, and names slot 0 "Layer
-        /// 1". When there is no current layer, a new layer is added and given the old slot-0 image.
+        /// Moves the current layer into slot 0, so the others shift up one, and names slot 0 "Layer
+        /// 1". When there is no current layer, a new layer is added and given the slot-0 image.
         /// If that new layer has a FullName, it is named after the file part, so "folder\photo.png"
         /// becomes "photo.png", and made visible.
         /// </summary>
@@ -907,7 +907,10 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             // value is only used when a new layer has to be added.
             image = (DataContext as CanvasViewModel).EditedImage.CurrentLayer == null ? image : (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Image;
 
-            layers[0] = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
+            if ((DataContext as CanvasViewModel).EditedImage.CurrentLayer != null)
+            {
+                (DataContext as CanvasViewModel).EditedImage.MoveCurrentLayer(0);
+            }
             ImageLayer currentLayer = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
             bool layerCreated = false;
             if (currentLayer == null)
