@@ -1,6 +1,7 @@
 /*
- * While a button is held, each move redraws the current layer from its own bitmap and pushes a
- * clip of three ellipses from CreateSelectingGeometry. Every move, pressed or not, records the
+ * While a button is held, each move redraws the current layer from its own bitmap and paints the
+ * clip of three ellipses from CreateSelectingGeometry, centred on the pointer, with the fore colour
+ * for the left button and the back colour for the right. Every move, pressed or not, records the
  * pointer in previousCoordinates.
  */
 using System;
@@ -25,7 +26,9 @@ namespace CodeImageViewer.Tools
                 sender.EditedImage.CurrentLayer.Image = ImageHelper.CreateRenderTarget((int)sender.EditedImage.CurrentLayer.Image.Width, (int)sender.EditedImage.CurrentLayer.Image.Height, (visual, context) =>
                 {
                     context.DrawImage(sender.EditedImage.CurrentLayer.Image, new Rect(0, 0, sender.EditedImage.CurrentLayer.Image.Width, sender.EditedImage.CurrentLayer.Image.Height));
+                    context.PushTransform(new TranslateTransform(position.X - 50, position.Y - 50));
                     context.PushClip(CreateSelectingGeometry());
+                    context.DrawRectangle((e.LeftButton == System.Windows.Input.MouseButtonState.Pressed ? sender.Toolbox.ForePen : sender.Toolbox.BackPen).Brush, null, new Rect(0, 0, 100, 100));
                 });
             }
             previousCoordinates = position;
@@ -51,8 +54,9 @@ namespace CodeImageViewer.Tools
 
         /// <summary>
         /// Builds three touching ellipses, each 25 wide and 50 tall, centred at x 25, 50 and 75 on
-        /// y 50. Together they span x 12.5 to 87.5 and y 25 to 75 in layer coordinates. The brush
-        /// and pen are set on a GeometryDrawing, but only the group is returned.
+        /// y 50. Together they span x 12.5 to 87.5 and y 25 to 75, around (50, 50), which
+        /// OnMouseMove moves to the pointer. The brush and pen are set on a GeometryDrawing, but only
+        /// the group is returned.
         /// </summary>
         public GeometryGroup CreateSelectingGeometry()
         {
