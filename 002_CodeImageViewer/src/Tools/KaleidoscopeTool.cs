@@ -36,8 +36,8 @@ namespace CodeImageViewer.Tools
     class KaleidoscopeTool : ToolBase
     {
         /// <summary>
-        /// Each OnMouseMove adds one; AllowPainting is true only while this is zero, so
-        /// AdjustLayout does nothing once the mouse has moved over the canvas.
+        /// Each OnMouseMove adds one while it redraws and takes it off at its end; AllowPainting is
+        /// true only while this is zero, so AdjustLayout does nothing during a move.
         /// </summary>
         private int updateCount = 0;
         private Point previousCoordinates;
@@ -221,11 +221,14 @@ namespace CodeImageViewer.Tools
             }
             else
             {
-                // A move with no active drag starts one here, so the next move draws a rectangle
-                // from this point.
+                // A move with no active drag starts one here, with the layer's snapshot as
+                // OnMouseDown takes it, so the next move draws a rectangle from this point.
                 start = new Point(position.X, position.Y);
+                original = sender.EditedImage.CurrentLayer.Image;
 
             }
+
+            updateCount--;
         }
 
         /// <summary>
@@ -784,10 +787,9 @@ namespace CodeImageViewer.Tools
                     height = (int)Math.Min(ScaledImageHeight - Math.Abs(AutoScrollPosition.Y), r.Height);
 
 
-                    // Rect from two points spans between them, so the result is |width - x| by
-                    // |height - y|. Width 150, height 80 and offset (24,10) give X 24, Y 10, 126
-                    // by 70, which is stored and returned.
-                    var miniMapRect = new System.Windows.Rect(new System.Windows.Point(width, height), offset);
+                    // The visible part sits at the offset. Width 150, height 80 and offset (24,10)
+                    // give X 24, Y 10, 150 by 80, which is stored and returned.
+                    var miniMapRect = new System.Windows.Rect(offset, new System.Windows.Size(width, height));
 
 
                     LocationMiniMapInMap = miniMapRect;
@@ -1302,8 +1304,8 @@ namespace CodeImageViewer.Tools
             get { return autosize; }
             set
             {
-                // Changing the flag re-runs AdjustLayout, which still returns early once
-                // updateCount is non-zero.
+                // Changing the flag re-runs AdjustLayout, which returns early while updateCount
+                // is non-zero.
                 if (autosize != value)
                 {
                     autosize = value;
