@@ -114,8 +114,13 @@ namespace CodeImageViewer.Tools
                 // are anchored below the baseline.
                 gx.RotateTransform(270);
                 gx.DrawString((labelNum + minX).ToString(), font, Brushes.Black, 0, 0, stringFormat);
+                gx.Dispose();
             }
 
+            graphics.Dispose();
+            pen.Dispose();
+            font.Dispose();
+            stringFormat.Dispose();
             return bitmap;
         }
     }
