@@ -625,7 +625,7 @@ namespace CodeImageViewer.View {
                 ImageLayer selectedLayer = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
                 // The current layer is hidden only when it is not the base and other layers exist,
                 // so a single-layer image keeps its only layer visible at this point.
-                if (selectedLayer.Name != "Layer 1" && (DataContext as CanvasViewModel).EditedImage.Layers.Count > 1) {
+                if (selectedLayer != null && selectedLayer.Name != "Layer 1" && (DataContext as CanvasViewModel).EditedImage.Layers.Count > 1) {
                     (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Visible = false;
                 }
                 bool foundLayerAtBase = false;
@@ -637,7 +637,7 @@ namespace CodeImageViewer.View {
                         foundLayerAtBase = true;
                     }
                 }
-                if (selectedLayer.Name != "Layer 1" && !foundLayerAtBase) {
+                if (selectedLayer?.Name != "Layer 1" && !foundLayerAtBase) {
                     SetCurrentBaseLayer();
                 }
             }

@@ -688,7 +688,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             {
                 bool foundLayerAtBase = false;
                 ImageLayer desiredLayer = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
-                if (desiredLayer.Name != "Layer 1" && (DataContext as CanvasViewModel).EditedImage.Layers.Count > 1)
+                if (desiredLayer != null && desiredLayer.Name != "Layer 1" && (DataContext as CanvasViewModel).EditedImage.Layers.Count > 1)
                 {
                     (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Visible = false;
                 }
@@ -707,7 +707,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                     }
                 }
 
-                if (desiredLayer.Name != "Layer 1" && (!foundLayerAtBase))
+                if (desiredLayer?.Name != "Layer 1" && (!foundLayerAtBase))
                 {
                     SetCurrentBaseLayer();
                 }
