@@ -266,8 +266,7 @@ namespace CodeImageViewer.View {
             Size current = holderWnd.DesiredSize;
             if ((DataContext != null && DataContext is CanvasViewModel)) {
                 Size parent = new Size { Width = current.Width, Height = current.Height };
-                // An open histogram is closed only if it is active, and the field is then replaced
-                // by the new window.
+                // An open histogram is closed, and the field is then replaced by the new window.
                 CheckForWndOpenToClose(histogramWnd);
                 histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), parent, ImageHelper.FileInfo());
                 histogramWnd.Closing += HistogramWnd_Closing;
@@ -502,7 +501,7 @@ namespace CodeImageViewer.View {
             }
         }
         /// <summary>
-        /// The histogram is sized from the selected image's pixel dimensions, and any active
+        /// The histogram is sized from the selected image's pixel dimensions, and any open
         /// histogram is replaced by one titled "Selected Region Histogram". The edited image and
         /// current layer come from CurrentCanvas and may be replaced by CreateNewLayerWhenNull. The
         /// layer becomes current again only if it already existed. The out image is always
@@ -561,13 +560,15 @@ namespace CodeImageViewer.View {
             return nullLayer;
         }
         /// <summary>
-        /// Only a window that is active gets closed; an inactive one is left open. Setting the
-        /// parameter to null does not touch the caller's field, which every caller overwrites right
-        /// afterwards.
+        /// A window that is still shown gets closed, whether or not it has focus. Its
+        /// HistogramWnd_Closing handler is detached first, so replacing a histogram does not end
+        /// the selection handling. Setting the parameter to null does not touch the caller's
+        /// field, which every caller overwrites right afterwards.
         /// </summary>
         private void CheckForWndOpenToClose(Window wndToCheck) {
             if (wndToCheck != null) {
-                if (wndToCheck.IsActive) {
+                if (wndToCheck.IsVisible) {
+                    wndToCheck.Closing -= HistogramWnd_Closing;
                     wndToCheck.Close();
                     wndToCheck = null;
                 }

@@ -220,8 +220,8 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         /// </summary>
         private ImageBoxHolderWindow holderWnd;
         /// <summary>
-        /// Replaced every time a histogram is shown. The previous one is closed first only if it is
-        /// the active window.
+        /// Replaced every time a histogram is shown. The previous one is closed first while it is
+        /// still shown.
         /// </summary>
         HistogramCtrl.HistogramCtrl histogramWnd;
         SelectRegionCtrl selRegionWnd;
@@ -613,13 +613,15 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         }
 
         /// <summary>
-        /// Closes the window only when it is active, so an open window that does not have focus
-        /// stays open. Setting the parameter to null does not change the caller's field.
+        /// Closes the window while it is shown, whether or not it has focus. HistogramWnd_Closing
+        /// is detached first, so replacing a histogram does not collapse this control. Setting the
+        /// parameter to null does not change the caller's field.
         /// </summary>
         private void CheckForWndOpenToClose(Window wndToCheck)
         {
-            if (wndToCheck != null && wndToCheck.IsActive)
+            if (wndToCheck != null && wndToCheck.IsVisible)
             {
+                wndToCheck.Closing -= HistogramWnd_Closing;
                 wndToCheck.Close();
                 wndToCheck = null;
             }
