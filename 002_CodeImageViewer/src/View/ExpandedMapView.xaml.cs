@@ -134,17 +134,18 @@ namespace CodeImageViewer.View {
         /// <summary>
         /// Builds the holder window's placement from the current image rectangle, padded by 200 in
         /// width and 100 in height: a rectangle with Left 10, Top 20, Right 410 and Bottom 320
-        /// gives a Rect at (10,20) that is 600 wide and 400 high. When the computed height or width
-        /// is zero, it falls back to the image tab's client area padded by 200 in both directions.
+        /// gives a Rect at (10,20) that is 600 wide and 400 high. When the image rectangle has zero
+        /// height or width, it falls back to the image tab's client area padded by 200 in both
+        /// directions.
         /// </summary>
         private static void CreateDisplayingRect(out ApiHelper.RECT displayOption, out Rect displayRect) {
             displayOption = ImageHelper.CurrentImageRECT;
             int h = displayOption.Bottom - displayOption.Top + 100, w = displayOption.Right - displayOption.Left + 200;
             displayRect = new Rect(displayOption.Left, displayOption.Top, w, h);
-            if (h == 0 || w == 0) {
+            if (displayOption.Bottom == displayOption.Top || displayOption.Right == displayOption.Left) {
                 displayRect = new Rect();
                 ApiHelper.RECT display = ImageHelper.ImageTabClientArea;
-                displayRect.Location = new Point(display.Left, display.Right);
+                displayRect.Location = new Point(display.Left, display.Top);
                 displayRect.Width = display.Right - display.Left + 200;
                 displayRect.Height = display.Bottom - display.Top + 200;
             }

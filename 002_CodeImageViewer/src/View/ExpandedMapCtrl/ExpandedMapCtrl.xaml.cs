@@ -109,13 +109,13 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             int newWidth = displayOption.Right - displayOption.Left + 200;
             displayRect = new Rect(displayOption.Left, displayOption.Top, newWidth, newHeight);
 
-            // When either padded size comes out exactly zero, the image tab's client area is used
-            // instead, padded by 200 both ways.
-            if (newHeight == 0 || newWidth == 0)
+            // When the image rectangle has zero height or width, the image tab's client area is
+            // used instead, padded by 200 both ways.
+            if (displayOption.Bottom == displayOption.Top || displayOption.Right == displayOption.Left)
             {
                 displayRect = new Rect();
                 ApiHelper.RECT client = ImageHelper.ImageTabClientArea;
-                displayRect.Location = new Point(client.Left, client.Right);
+                displayRect.Location = new Point(client.Left, client.Top);
                 displayRect.Width = client.Right - client.Left + 200;
                 displayRect.Height = client.Bottom - client.Top + 200;
             }
