@@ -92,13 +92,12 @@ namespace CortexTools3
                     return false;
                 }
 
-                HttpClient httpClient = new HttpClient();
-
+                using (HttpClient httpClient = new HttpClient())
                 using (var fileDlResponse = await httpClient.GetAsync(URL, HttpCompletionOption.ResponseHeadersRead))
                 {
-                    if (fileDlResponse.StatusCode == HttpStatusCode.NotFound)
+                    if (!fileDlResponse.IsSuccessStatusCode)
                     {
-                        throw new Exception(string.Format("Update file {0} : {1}  Response = {2}", Path.GetFileName(URL), HttpStatusCode.NotFound, fileDlResponse));
+                        throw new Exception(string.Format("Update file {0} : {1}  Response = {2}", Path.GetFileName(URL), fileDlResponse.StatusCode, fileDlResponse));
                     }
 
                     // now read the actual response
