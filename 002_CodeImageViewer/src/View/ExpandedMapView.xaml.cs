@@ -171,7 +171,7 @@ namespace CodeImageViewer.View {
         /// The three control-level mouse handlers are registered with handledEventsToo set to true,
         /// so they still run when child elements mark the event handled. The grid's left-button
         /// handlers drive the selection rectangle, and scrolling the shared vertical scroll bar
-        /// zooms the image box.
+        /// zooms the image box until closeButton_Click removes that handler.
         /// </summary>
         private void AttachHandlers() {
             this.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(editedImage_MouseDown), true);
@@ -817,10 +817,12 @@ namespace CodeImageViewer.View {
             }
         }
         /// <summary>
-        /// Only hides this control; the holder and histogram windows are not closed here.
+        /// Hides this control and stops it following the shared zoom scroller; the holder and
+        /// histogram windows are not closed here.
         /// </summary>
         private void closeButton_Click(object sender, RoutedEventArgs e) {
             this.Visibility = Visibility.Hidden;
+            AppViewModel.VScrollMemory.Scroll -= VScrollMemory_Scroll;
         }
         private void UserControl_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e) {
         }

@@ -123,7 +123,8 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
 
         /// <summary>
         /// A scroll on the shared AppViewModel.VScrollMemory marks the canvas as changed and
-        /// replays a mouse-down on it (see VScrollMemory_Scroll).
+        /// replays a mouse-down on it (see VScrollMemory_Scroll), until closeButton_Click removes
+        /// the handler.
         /// </summary>
         private void AttachHandlers()
         {
@@ -958,11 +959,13 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         }
 
         /// <summary>
-        /// Only collapses this control; the holder and histogram windows stay as they are.
+        /// Collapses this control and stops it following the shared zoom scroller; the holder and
+        /// histogram windows stay as they are.
         /// </summary>
         private void closeButton_Click(object sender, RoutedEventArgs e)
         {
             this.Visibility = Visibility.Collapsed;
+            CodeImageViewer.ViewModel.AppViewModel.VScrollMemory.Scroll -= VScrollMemory_Scroll;
         }
 
         private void UserControl_ManipulationCompleted(object sender, System.Windows.Input.ManipulationCompletedEventArgs e)
