@@ -29,7 +29,7 @@ namespace CortexTools3
                 currentLanguageName = registryLanguageName.ToUpper();
             }
 
-            if (currentLanguageName.Length > 2)
+            if (currentLanguageName.Length >= 2)
             {
                 shortLanguageName = currentLanguageName.Substring(0, 2);
             }
@@ -53,6 +53,7 @@ namespace CortexTools3
                     return null;
                 }
                 var myValue = myLocReg.GetValue(Keyname);
+                myLocReg.Close();
 
                 if (myValue != null)
                 {
@@ -89,6 +90,7 @@ namespace CortexTools3
                 }
 
                 myLocReg.SetValue(Keyname, value, kind);
+                myLocReg.Close();
 
                 return true;
             }
