@@ -56,11 +56,6 @@ namespace CodeImageViewer
         ApiHelper.RECT _tabtipRect;
         HwndSource src;
         const uint WM_CLOSE = 0x0010;
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
-
         /// <summary>
         /// Pins the list so the static callback signature can recover it from lParam; the finally
         /// block frees the handle even if enumeration throws, and a window with no children yields
@@ -98,7 +93,7 @@ namespace CodeImageViewer
                 CloseChildWindow(currentWindow);
             }
 
-            PostMessage(currentWindow, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+            ApiHelper.PostMessage(currentWindow, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
             queryCancelAutoPlay = 0;
         }
         private void CloseChildWindow(IntPtr currentWindow)
