@@ -98,7 +98,7 @@ namespace CodeImageViewer
         }
         private void CloseChildWindow(IntPtr currentWindow)
         {
-            int currentChildWindow = GetChildHandlesForWnd(currentWindow, true);
+            int childCount = GetChildHandlesForWnd(currentWindow, true);
         }
         /// <summary>
         /// Returning true keeps EnumChildWindows going; false stops enumeration when the pinned
@@ -219,11 +219,11 @@ namespace CodeImageViewer
         /// </summary>
         private int GetChildHandlesForWnd(IntPtr currentWnd, bool closeChildren = false)
         {
-            int returnHandle = 0;
+            int childCount = 0;
             _handles = GetAllChildHandles(_previewHandle);
             if (_handles != null)
             {
-                returnHandle = _handles.Count;
+                childCount = _handles.Count;
             }
 
             foreach (IntPtr ptrChild in _handles)
@@ -271,7 +271,7 @@ namespace CodeImageViewer
                      m_Titles.Add(_preview);
                 }
             }
-            return returnHandle;
+            return childCount;
 
         }
         /// <summary>

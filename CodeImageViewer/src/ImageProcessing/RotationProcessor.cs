@@ -23,7 +23,7 @@ namespace CodeImageViewer.ImageProcessing
       settings.WindowStyle = WindowStyle.ThreeDBorderWindow;
       // Marks the quarter turns, 90 and 270, for which CreateRenderImage swaps the target's sides
       // and recomputes the outline's proportions; 180 leaves it false.
-      var doingRotation = false;
+      var quarterTurn = false;
 
       if (settings.ShowDialog() == true)
       {
@@ -32,7 +32,7 @@ namespace CodeImageViewer.ImageProcessing
         if (settings.rotate90Right.IsChecked == true)
         {
           rotation.Angle = 90;
-          doingRotation = true;
+          quarterTurn = true;
         }
         else if (settings.rotate180.IsChecked == true)
         {
@@ -42,24 +42,24 @@ namespace CodeImageViewer.ImageProcessing
         {
           // Left is written as 270, because RotateTransform turns clockwise for positive angles.
           rotation.Angle = 270;
-          doingRotation = true;
+          quarterTurn = true;
         }
         else
           return;
 
         // Not reached when No rotation, the default choice, stays checked, so the image is then
         // left unchanged.
-        CreateRenderImage(image, rotation, doingRotation);
+        CreateRenderImage(image, rotation, quarterTurn);
       }
     }
 
-    private static void CreateRenderImage(EditedImage image, RotateTransform rotation, bool doingRotation)
+    private static void CreateRenderImage(EditedImage image, RotateTransform rotation, bool quarterTurn)
     {
       double Height = 0;
       var Width = image.CurrentLayer.Image.Width;
       Height = image.CurrentLayer.Image.Height;
 
-      if (doingRotation)
+      if (quarterTurn)
       {
         // Turning about (h/2, h/2) for 90, or (w/2, w/2) for 270, puts the turned layer at the
         // origin of the swapped target below.
@@ -90,7 +90,7 @@ namespace CodeImageViewer.ImageProcessing
 
       // A quarter turn swaps the target's width and height; Width and Height above only size the
       // outline, which is drawn at 1.5 times them.
-      image.CurrentLayer.Image = ImageHelper.CreateRenderTarget((int)(doingRotation ? image.CurrentLayer.Image.Height : image.CurrentLayer.Image.Width), (int)(doingRotation ? image.CurrentLayer.Image.Width : image.CurrentLayer.Image.Height), (visual, context) =>
+      image.CurrentLayer.Image = ImageHelper.CreateRenderTarget((int)(quarterTurn ? image.CurrentLayer.Image.Height : image.CurrentLayer.Image.Width), (int)(quarterTurn ? image.CurrentLayer.Image.Width : image.CurrentLayer.Image.Height), (visual, context) =>
       {
         context.DrawImage(image.CurrentLayer.Image, new Rect(0, 0, image.CurrentLayer.Image.Width, image.CurrentLayer.Image.Height));
         visual.Transform = rotation;
