@@ -155,17 +155,14 @@ namespace CodeImageViewer
                 int nChars = 256;
                 m_Titles.Add(s);
 
-                uint currentWindowThreadID;
-                currentWindowThreadID = ApiHelper.GetWindowThreadProcessId(hwnd, out uint mainWindowProcID);
-                _threadIdToMainWindow = currentWindowThreadID;
+                _threadIdToMainWindow = ApiHelper.GetWindowThreadProcessId(hwnd, out uint mainWindowProcID);
 
                 IntPtr tempWndFocus = ApiHelper.GetFocus();
                 ApiHelper.SetFocus(tempWndFocus);
                 IntPtr wndForeground = ApiHelper.GetForegroundWindow();
                 StringBuilder strBuilder = new StringBuilder(nChars);
                 ApiHelper.GetWindowText(wndForeground, strBuilder, nChars);
-                string activeWindowTitle = strBuilder.ToString();
-                 _currentWindowTitle = activeWindowTitle;
+                _currentWindowTitle = strBuilder.ToString();
 
                 // Cleared first so handles from an earlier call never survive when the foreground
                 // title no longer matches.
@@ -259,9 +256,7 @@ namespace CodeImageViewer
                     IntPtr wndForeground = ApiHelper.GetForegroundWindow();
                     StringBuilder stringBuilder = new StringBuilder(nChars);
                     ApiHelper.GetWindowText(wndForeground, stringBuilder, nChars);
-                    string activeWindowTitle = stringBuilder.ToString();
-
-                    _currentWindowTitle = activeWindowTitle;
+                    _currentWindowTitle = stringBuilder.ToString();
 
                     // Replaces the rectangle set above, so listeners get the freshly read
                     // rectangle of _tabtipHandle.

@@ -55,7 +55,7 @@ namespace CodeImageViewer.ImageProcessing
 
     private static void CreateRenderImage(EditedImage image, RotateTransform rotation, bool quarterTurn)
     {
-      double Height = 0;
+      double Height;
       var Width = image.CurrentLayer.Image.Width;
       Height = image.CurrentLayer.Image.Height;
 

@@ -168,10 +168,8 @@ namespace CodeImageViewer.View
             // After zoom to fit, the window takes the size of the image viewport that the box
             // reports.
             Rectangle vp = expandedMap.GetImageViewPort();
-            int vpheight = vp.Height;
-            int vpwidth = vp.Width;    
-            Width = vpwidth;
-            Height = vpheight;
+            Width = vp.Width;
+            Height = vp.Height;
             // Puts the box back at the origin with exactly the rectangle's size, which replaces
             // the extra 20 pixels added in CreateWindowBoxWithEditImage.
             expandedMap.SetBounds(0, 0, (int)wndRect.Width, (int)wndRect.Height);
@@ -203,8 +201,7 @@ namespace CodeImageViewer.View
         /// </summary>
         internal void SetImageInControl(BitmapSource imageSource)
         {
-            var inputImage = GetBitmap(imageSource);
-            expandedMap.Image = inputImage;
+            expandedMap.Image = GetBitmap(imageSource);
             expandedMap.Height = expandedMap.Image.Height + 10;
             expandedMap.Width = expandedMap.Image.Width + 10;
 
