@@ -132,7 +132,7 @@ namespace CodeImageViewer
                 ApiHelper.SetWindowLong(hWnd, 0, 0);
                 queryCancelAutoPlay = 0;
 
-                return new IntPtr(0);
+                return IntPtr.Zero;
             }
             else
             {
