@@ -73,9 +73,7 @@ namespace CortexTools3
         /// <returns>SoftwareAsset.</returns>
         static SoftwareAsset GetLatestVersionSoftwareAssest(SoftwareAssetList softwareAssetList)
         {
-            SoftwareAsset softwareAsset = softwareAssetList.results.ToList().FirstOrDefault();
-
-            return softwareAsset;
+            return softwareAssetList.results.ToList().FirstOrDefault();
 
         }
 
