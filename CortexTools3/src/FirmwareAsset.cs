@@ -34,7 +34,7 @@ namespace CortexTools3
                 {
                     if (_version == null)
                     {
-                        _version = new Version().VersionExtensionMethod(version);
+                        _version = new Version().ParseOrDefault(version);
                     }
 
                     return _version;

@@ -39,7 +39,7 @@ namespace CortexTools3
             if (modelName.Contains("CR950"))
             {
                 // check version - version 2.0.8 split out CR950 firmware
-                var versionToCheck = new Version().VersionExtensionMethod("2.0.8");
+                var versionToCheck = new Version().ParseOrDefault("2.0.8");
 
                 firmwareAsset = curVersion.CompareTo(versionToCheck) < 0 ?
                     firmwareAssetListing.results.Where(x => x.url.Contains(".bin")).OrderBy(x => x.VersionNumber).ToList()
@@ -50,7 +50,7 @@ namespace CortexTools3
             else if (modelName.Contains("CR8200"))
             {
                 // check version - such that CR8200 firmware be determined
-                var versionToCheck = new Version().VersionExtensionMethod("1.12.2");
+                var versionToCheck = new Version().ParseOrDefault("1.12.2");
 
                 firmwareAsset = curVersion.CompareTo(versionToCheck) < 0 ?
                     firmwareAssetListing.results.Where(x => x.url.Contains(".bin")).OrderBy(x => x.VersionNumber).ToList()
