@@ -177,9 +177,9 @@ namespace CodeImageViewer.View {
             this.AddHandler(Mouse.MouseDownEvent, new MouseButtonEventHandler(editedImage_MouseDown), true);
             this.AddHandler(Mouse.MouseUpEvent, new MouseButtonEventHandler(editedImage_MouseUp), true);
             this.AddHandler(Mouse.MouseMoveEvent, new MouseEventHandler(editedImage_MouseMove), true);
-            Gridimage1.MouseLeftButtonDown += new MouseButtonEventHandler(Image_MouseLeftButtonDown);
-            Gridimage1.MouseMove += new MouseEventHandler(Image_MouseMove);
-            Gridimage1.MouseLeftButtonUp += new MouseButtonEventHandler(Image_MouseLeftButtonUp);
+            Gridimage1.MouseLeftButtonDown += Image_MouseLeftButtonDown;
+            Gridimage1.MouseMove += Image_MouseMove;
+            Gridimage1.MouseLeftButtonUp += Image_MouseLeftButtonUp;
             AppViewModel.VScrollMemory.Scroll += VScrollMemory_Scroll;
         }
         /// <summary>

@@ -234,7 +234,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         /// </summary>
         private void SetupImageInWindow()
         {
-            holderWnd.Closing += new System.ComponentModel.CancelEventHandler(HolderWnd_Closing);
+            holderWnd.Closing += HolderWnd_Closing;
 
             ImageBox image = holderWnd.GetImageBox();
             image.SelectionMode = ImageBoxSelectionMode.Zoom;
@@ -260,7 +260,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                 // This may be ok to stay here, but consider where we can actually create this...
                 CheckForWndOpenToClose(histogramWnd);
                 histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, size, ImageHelper.FileInfo());
-                histogramWnd.Closing += new System.ComponentModel.CancelEventHandler(HistogramWnd_Closing);
+                histogramWnd.Closing += HistogramWnd_Closing;
                 string name = (DataContext as CanvasViewModel).EditedImage.FullName;
 
                 // Disconnects when the same file is opened again, or when the static
@@ -290,8 +290,8 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             image.SelectionRegion = new RectangleF(0, 0, 0, 0);
             // The WinForms mouse events of the ImageBox drive the WPF-style drag handlers; each
             // passes null event args on.
-            image.MouseDown += new System.Windows.Forms.MouseEventHandler(this.ExpandedMap_MouseDown);
-            image.MouseUp += new System.Windows.Forms.MouseEventHandler(this.ExpandedMap_MouseUp);
+            image.MouseDown += this.ExpandedMap_MouseDown;
+            image.MouseUp += this.ExpandedMap_MouseUp;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             System.Windows.Size size = new System.Windows.Size() { Width = originalHolderSize.Width, Height = originalHolderSize.Height };
             CheckForWndOpenToClose(histogramWnd);
             histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, size, ImageHelper.FileInfo());
-            histogramWnd.Closing += new System.ComponentModel.CancelEventHandler(HistogramWnd_Closing);
+            histogramWnd.Closing += HistogramWnd_Closing;
             histogramWnd.Title = "Select a Region To Zoom; ";
             histogramWnd.Show();
 
@@ -683,7 +683,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         {
             if (this.holderWnd != null && this.holderWnd.IsActive && this.holderWnd.IsEnabled)
             {
-                this.holderWnd.Closing -= new System.ComponentModel.CancelEventHandler(this.HolderWnd_Closing);
+                this.holderWnd.Closing -= this.HolderWnd_Closing;
             }
 
             holderWnd = null;
