@@ -232,7 +232,7 @@ namespace CodeImageViewer.View {
             // goes to the back, b is dropped, and [keep] remains.
             for (int c = 0; c < removed.Count; c++) {
                 string path = removed[c];
-                string empty = "";
+                string empty;
                 tempFiles.TryDequeue(out empty);
                 if (empty.Equals(path)) {
                     removed[c] = "";

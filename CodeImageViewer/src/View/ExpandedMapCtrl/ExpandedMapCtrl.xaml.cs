@@ -199,7 +199,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             for (int i = 0; i < temporaryStore.Count; i++)
             {
                 string comparisonTempName = temporaryStore[i];
-                string frontOfQueue = "";
+                string frontOfQueue;
                 tempFiles.TryDequeue(out frontOfQueue);
                 if (frontOfQueue.Equals(comparisonTempName))
                 {
@@ -469,7 +469,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             imageSelected = null;
             if (DataContext != null && DataContext is CanvasViewModel && holderWnd != null)
             {
-                EditedImage newImage = null;
+                EditedImage newImage;
                 // a flag for user control (cannot end up in both wnds)
                 ImageLayer currentLayer = CheckForCurrentLayer(selectedImage, out newImage);
 
@@ -497,7 +497,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
 
             if (DataContext != null && DataContext is CanvasViewModel && holderWnd != null)
             {
-                EditedImage newImage = null;
+                EditedImage newImage;
                 // a flag for user control (cannot end up in both wnds)
                 ImageLayer currentLayer = CheckForCurrentLayer(selectedImage, out newImage);
 
