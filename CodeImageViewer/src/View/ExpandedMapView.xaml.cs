@@ -266,10 +266,9 @@ namespace CodeImageViewer.View {
             }
             Size current = holderWnd.DesiredSize;
             if ((DataContext != null && DataContext is CanvasViewModel)) {
-                Size parent = new Size { Width = current.Width, Height = current.Height };
                 // An open histogram is closed, and the field is then replaced by the new window.
                 CheckForWndOpenToClose(histogramWnd);
-                histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), parent, ImageHelper.FileInfo());
+                histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), current, ImageHelper.FileInfo());
                 histogramWnd.Closing += HistogramWnd_Closing;
                 string imageFilename = (DataContext as CanvasViewModel).EditedImage.FullName;
                 // Because && binds tighter than ||, this reads as (same non-empty file as last
@@ -359,11 +358,7 @@ namespace CodeImageViewer.View {
             }
             Size current = holderWnd.DesiredSize;
             if ((DataContext != null && DataContext is CanvasViewModel)) {
-                Size parent;
-                parent = new Size {
-                    Width = current.Width,
-                    Height = current.Height
-                };
+                Size parent = current;
             }
             // Only a non-empty stored selection leads to the layer checks.
             if (expandedRegion.Width > 0 && expandedRegion.Height > 0) {
@@ -513,13 +508,8 @@ namespace CodeImageViewer.View {
             size.Height = selectedImage.Height;
             size.Width = selectedImage.Width;
 
-            Size parent;
-            parent = new Size {
-                Width = size.Width,
-                Height = size.Height
-            };
             CheckForWndOpenToClose(histogramWnd);
-            histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), parent, ImageHelper.FileInfo());
+            histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), size, ImageHelper.FileInfo());
             histogramWnd.Closing += HistogramWnd_Closing;
             histogramWnd.Title = "Selected Region Histogram";
             histogramWnd.Show();
@@ -1043,8 +1033,7 @@ namespace CodeImageViewer.View {
         private void editedImage_MouseDown(object sender, MouseButtonEventArgs e) {
             if (sender is Cyotek.Windows.Forms.ImageBox) {
                 Cyotek.Windows.Forms.ImageBox senderBox = sender as Cyotek.Windows.Forms.ImageBox;
-                Point endPoint = this.GetMouseLocation(senderBox);
-                anchorPoint = endPoint;
+                anchorPoint = this.GetMouseLocation(senderBox);
             }
             base.OnMouseDown(e);
         }

@@ -256,10 +256,9 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             // The whole-image histogram is sized to the holder window's DesiredSize.
             if (DataContext != null && DataContext is CanvasViewModel)
             {
-                System.Windows.Size size = new System.Windows.Size() { Width = checkDesireSize.Width, Height = checkDesireSize.Height };
                 // This may be ok to stay here, but consider where we can actually create this...
                 CheckForWndOpenToClose(histogramWnd);
-                histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, size, ImageHelper.FileInfo());
+                histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, checkDesireSize, ImageHelper.FileInfo());
                 histogramWnd.Closing += HistogramWnd_Closing;
                 string name = (DataContext as CanvasViewModel).EditedImage.FullName;
 
@@ -347,10 +346,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             System.Windows.Size size = holderWnd.DesiredSize;
             if (DataContext != null && DataContext is CanvasViewModel)
             {
-                System.Windows.Size newSize;
-                newSize = new System.Windows.Size();
-                newSize.Width = size.Width;
-                newSize.Height = size.Height;
+                System.Windows.Size newSize = size;
             }
             ResetPaddedRegion(holderWnd.GetImageBox());
             timesIntegratedBack++;
@@ -553,9 +549,8 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             originalHolderSize.Height = selectedImage.Height;
             originalHolderSize.Width = selectedImage.Width;
 
-            System.Windows.Size size = new System.Windows.Size() { Width = originalHolderSize.Width, Height = originalHolderSize.Height };
             CheckForWndOpenToClose(histogramWnd);
-            histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, size, ImageHelper.FileInfo());
+            histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, originalHolderSize, ImageHelper.FileInfo());
             histogramWnd.Closing += HistogramWnd_Closing;
             histogramWnd.Title = "Select a Region To Zoom; ";
             histogramWnd.Show();
@@ -1141,8 +1136,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             if (sender is ImageBox)
             {
                 ImageBox boxSender = sender as ImageBox;
-                System.Windows.Point temp = GetMouseLocation(boxSender);
-                anchorPoint = temp;
+                anchorPoint = GetMouseLocation(boxSender);
             }
             base.OnMouseDown(e);
         }
