@@ -232,12 +232,12 @@ namespace CodeImageViewer.View {
             // goes to the back, b is dropped, and [keep] remains.
             for (int c = 0; c < removed.Count; c++) {
                 string path = removed[c];
-                string empty;
-                tempFiles.TryDequeue(out empty);
-                if (empty.Equals(path)) {
+                string frontOfQueue;
+                tempFiles.TryDequeue(out frontOfQueue);
+                if (frontOfQueue.Equals(path)) {
                     removed[c] = "";
                 } else {
-                    tempFiles.Enqueue(empty);
+                    tempFiles.Enqueue(frontOfQueue);
                     c--;
                 }
             }
@@ -393,9 +393,9 @@ namespace CodeImageViewer.View {
             timesIntegratedBack++;
             if (this.DataContext != null && this.DataContext is CanvasViewModel) {
                 var testCtx = this.DataContext;
-                object testContext = Application.Current.MainWindow.DataContext;
-                if (testContext is ImagePropertiesViewModel) {
-                    ViewModelLocator.PropertiesViewModel = testContext as ImagePropertiesViewModel;
+                object mainWindowContext = Application.Current.MainWindow.DataContext;
+                if (mainWindowContext is ImagePropertiesViewModel) {
+                    ViewModelLocator.PropertiesViewModel = mainWindowContext as ImagePropertiesViewModel;
                     var imageEditor = ViewModelLocator.CanvasViewModel;
                 }
             }
@@ -693,17 +693,17 @@ namespace CodeImageViewer.View {
             // opened copy) are normalised to one visible base. MakeCurrentLayerBase runs only when
             // no base was found and there are several layers, and the cycle runs again only if the
             // layer count changed.
-            bool foundMultipleImageSelected = false;
+            bool foundLayerAtBase = false;
             if (holderWnd != null) {
                 holderWnd.Close();
 
                 System.Collections.ObjectModel.ObservableCollection<ImageLayer> layers = (DataContext as CanvasViewModel).EditedImage.Layers;
-                foundMultipleImageSelected = CycleAllLayersToFindBase(foundMultipleImageSelected, layers);
+                foundLayerAtBase = CycleAllLayersToFindBase(foundLayerAtBase, layers);
                 int count = layers.Count;
-                if (!foundMultipleImageSelected && count > 1) {
+                if (!foundLayerAtBase && count > 1) {
                     layers = MakeCurrentLayerBase(layers);
                     if (count != layers.Count) {
-                        foundMultipleImageSelected = CycleAllLayersToFindBase(foundMultipleImageSelected, layers);
+                        foundLayerAtBase = CycleAllLayersToFindBase(foundLayerAtBase, layers);
 
                     }
                 }
@@ -770,9 +770,9 @@ namespace CodeImageViewer.View {
                 (DataContext as CanvasViewModel).EditedImage.MoveCurrentLayer(0);
             }
             ImageLayer curr = (DataContext as CanvasViewModel).EditedImage.CurrentLayer;
-            bool needNoPath = false;
+            bool layerCreated = false;
             if (curr == null) {
-                needNoPath = true;
+                layerCreated = true;
                 (DataContext as CanvasViewModel).EditedImage.AddLayer();
                 (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Image = layer0Image;
             }
@@ -782,8 +782,8 @@ namespace CodeImageViewer.View {
             // added, it is not the base, and it has a path. Path.GetFileName keeps only the last
             // path segment as the new name.
             if ((DataContext as CanvasViewModel).EditedImage.CurrentLayer.Name != "Layer 1"
-                & needNoPath) {
-                if (needNoPath && (DataContext as CanvasViewModel).EditedImage.CurrentLayer.FullName != string.Empty) {
+                & layerCreated) {
+                if (layerCreated && (DataContext as CanvasViewModel).EditedImage.CurrentLayer.FullName != string.Empty) {
                     string newName = System.IO.Path.GetFileName((DataContext as CanvasViewModel).EditedImage.CurrentLayer.FullName);
                     (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Name = newName;
                     (DataContext as CanvasViewModel).EditedImage.CurrentLayer.Visible = true;

@@ -379,10 +379,10 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             if (DataContext != null && DataContext is CanvasViewModel)
             {
                 var holderDataContext = this.DataContext;
-                object window = Application.Current.MainWindow.DataContext;
-                if (window is ImagePropertiesViewModel)
+                object mainWindowContext = Application.Current.MainWindow.DataContext;
+                if (mainWindowContext is ImagePropertiesViewModel)
                 {
-                    ViewModelLocator.PropertiesViewModel = (window as ImagePropertiesViewModel);
+                    ViewModelLocator.PropertiesViewModel = (mainWindowContext as ImagePropertiesViewModel);
                     CanvasViewModel canvas = ViewModelLocator.CanvasViewModel;
                 }
             }
@@ -984,7 +984,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                 ImageLayer currentLayer = model.EditedImage.CurrentLayer;
                 ObservableCollection<ImageLayer> layers = model.EditedImage.Layers;
 
-                bool foundLayerAtBase = false;
+                bool foundMultipleImageSelected = false;
                 if (name != "Layer 2" && layers.Count > 1)
                 {
                     int index = 0;
@@ -996,7 +996,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                         {
                             continue;
                         }
-                        else if (layer.Name == "Image selected histogram" & foundLayerAtBase)
+                        else if (layer.Name == "Image selected histogram" & foundMultipleImageSelected)
                         {
                             if (index == layers.Count)
                             {
@@ -1007,7 +1007,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
                                 layer.Name = "Layer " + layers.Count;
                             }
                         }
-                        foundLayerAtBase = (layer.Name == "Image selected histogram");
+                        foundMultipleImageSelected = (layer.Name == "Image selected histogram");
                     }
                 }
                 model.EditedImage.CurrentLayer = currentLayer;
