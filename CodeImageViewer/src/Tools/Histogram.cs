@@ -66,7 +66,7 @@ namespace CodeImageViewer.Tools
             // height is 30.
             var height = (int)Math.Ceiling(maxY * heightScale); // how tall the image should be
             // Create blank graph
-            var bitmap = new Bitmap((int)rangeX + leftPad + rightPad, height + leftPad + bottomPad);
+            var bitmap = new Bitmap(rangeX + leftPad + rightPad, height + leftPad + bottomPad);
             var graphics = Graphics.FromImage(bitmap);
 
             graphics.Clear(Color.White);

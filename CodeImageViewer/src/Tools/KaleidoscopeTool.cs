@@ -476,7 +476,7 @@ namespace CodeImageViewer.Tools
                     if (originalLocation.Value.Y > 0)
                     {
                         expandedMapLocal = new ExpandedMapCtrl(sender, LocationMiniMapInMap);
-                        expandedMapLocal.DataContext = (CanvasViewModel)sender;
+                        expandedMapLocal.DataContext = sender;
                         expandedMapLocal.DataContextChanged += ExpandedMap_DataContextChanged;
                         expandedMapLocal.OnApplyTemplate();
 
@@ -530,7 +530,7 @@ namespace CodeImageViewer.Tools
                     if (originalLocation.Value.Y > 0)
                     {
                         expandedMapLocal = new ExpandedMapView(sender, LocationMiniMapInMap);
-                        expandedMapLocal.DataContext = (CanvasViewModel)sender;
+                        expandedMapLocal.DataContext = sender;
                         expandedMapLocal.DataContextChanged += ExpandedMap_DataContextChanged;
                         expandedMapLocal.OnApplyTemplate();
 
