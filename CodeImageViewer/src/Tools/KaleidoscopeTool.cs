@@ -166,15 +166,13 @@ namespace CodeImageViewer.Tools
             // Renders a bitmap that is position.X by position.Y, which is the last press point
             // stored by OnMouseDown. Because start is set to (0,0) inside the callback,
             // CreateSelectingGeometry adds no rectangle and the clip is an empty geometry group.
-            var render = ImageHelper.CreateRenderTarget((int)position.X, (int)position.Y, (visual, context) =>
+            return ImageHelper.CreateRenderTarget((int)position.X, (int)position.Y, (visual, context) =>
             {
 
                 start = new Point(0, 0);
                 context.PushClip(CreateSelectingGeometry(position).Geometry);
 
             });
-
-            return render;
         }
        
 
@@ -223,7 +221,7 @@ namespace CodeImageViewer.Tools
             {
                 // A move with no active drag starts one here, with the layer's snapshot as
                 // OnMouseDown takes it, so the next move draws a rectangle from this point.
-                start = new Point(position.X, position.Y);
+                start = position;
                 original = sender.EditedImage.CurrentLayer.Image;
 
             }
@@ -364,13 +362,10 @@ namespace CodeImageViewer.Tools
 
         private CanvasViewModel CreateExpandedMapCtrl(CanvasViewModel sender, Rectangle sizedPort, List<ImageLayer> deletedLayers)
         {
-            var width = sizedPort.Width;
-            var height = sizedPort.Height;
-
             // A null result covers two cases. One is when the expanded map view already shows the
             // current layer's file. The other is when the size or location tests in the overload
             // fail.
-            expandedCtrl = CreateExpandedMapCtrl(sender, width, height);
+            expandedCtrl = CreateExpandedMapCtrl(sender, sizedPort.Width, sizedPort.Height);
             if (expandedCtrl == null)
             {
                 // The fallback works on the global canvas view model and closes its image before
@@ -392,12 +387,9 @@ namespace CodeImageViewer.Tools
         }
         private CanvasViewModel RecreateExpandedMap(CanvasViewModel sender, Rectangle sizedPort, List<ImageLayer> deletedLayers)
         {
-            var width = sizedPort.Width;
-            var height = sizedPort.Height;
-
             // A null result, either from a matching opened file or from a failed size or location
             // test, leads to the fallback below.
-            expandedMap = CreateExpandedMapView(sender, width, height);
+            expandedMap = CreateExpandedMapView(sender, sizedPort.Width, sizedPort.Height);
             if (expandedMap == null)
             {
                 sender = ViewModel.ViewModelLocator.CanvasViewModel;
@@ -1215,14 +1207,11 @@ namespace CodeImageViewer.Tools
             var width = (int)minimap.Width;
             var height = (int)minimap.Height;
 
-            var rect = new Rectangle()
+            return new Rectangle()
             {
                 Height = height,
                 Width = width
             };
-
-
-            return rect;
 
         }
 

@@ -67,9 +67,7 @@ namespace CodeImageViewer.Tools
             var cropTool = new CropTool(selectedArea);
             sender.EditedImage.CurrentLayer.Image = cropTool.CreateCroppedBitmap(sender.EditedImage.CurrentLayer.Image);
 
-            var image = cropTool.CreateImageGeometry();
-
-            sender.EditedImage.CurrentLayer.Image = image;
+            sender.EditedImage.CurrentLayer.Image = cropTool.CreateImageGeometry();
         }
     }
 }
