@@ -74,8 +74,8 @@ namespace CodeImageViewer.Tools
         {
             // Width and Height are the source's pixel size, so the crop starts at the origin and
             // spans the whole source whatever its resolution.
-            var gest = new Int32Rect { X = 0, Y = 0, Width = srcImg.PixelWidth, Height = srcImg.PixelHeight };
-            return new System.Windows.Media.Imaging.CroppedBitmap(srcImg, gest);
+            var cropArea = new Int32Rect { X = 0, Y = 0, Width = srcImg.PixelWidth, Height = srcImg.PixelHeight };
+            return new System.Windows.Media.Imaging.CroppedBitmap(srcImg, cropArea);
         }
         public BitmapSource CreateImageGeometry()
         {
@@ -165,7 +165,7 @@ namespace CodeImageViewer.Tools
         {
             var startP = new System.Drawing.Point((int)start.X, (int)start.Y);
             var endP = new System.Drawing.Point((int)end.X, (int)end.Y);
-            var f = false;
+            var swapped = false;
             // Swaps the points when end is right of or below start on either axis. Example: start
             // (50,40), end (120,90) gives startP (120,90) and endP (50,40); rect spans the two
             // corners either way, (50,40,70,50).
@@ -173,7 +173,7 @@ namespace CodeImageViewer.Tools
             {
                 startP = new System.Drawing.Point((int)end.X, (int)end.Y);
                 endP = new System.Drawing.Point((int)start.X, (int)start.Y);
-                f = true;
+                swapped = true;
             }
             rect = System.Drawing.Rectangle.FromLTRB(Math.Min(startP.X, endP.X), Math.Min(startP.Y, endP.Y), Math.Max(startP.X, endP.X), Math.Max(startP.Y, endP.Y));
 
@@ -181,7 +181,7 @@ namespace CodeImageViewer.Tools
 
             // Both branches draw the same area, because Rect(Point, Point) orders its corners
             // itself.
-            if (!f)
+            if (!swapped)
                 context.DrawRectangle(brush, pen, new Rect(start, end));
             else
                 context.DrawRectangle(brush, pen, new Rect(end, start));

@@ -141,14 +141,14 @@ namespace CodeImageViewer.Tools
                 sender.EditedImage.AddLayer();
 
                 int layerIndexCounter = 0;
-                foreach (ImageLayer layerAdded in sender.EditedImage.Layers)
+                foreach (ImageLayer layer in sender.EditedImage.Layers)
                 {
                     layerIndexCounter++;
-                    layerAdded.Visible = true;
+                    layer.Visible = true;
 
                     if (layerIndexCounter == 2)
                     {
-                        layerAdded.Image = (BitmapSource)original;
+                        layer.Image = (BitmapSource)original;
                         position = mouseDownPoint;
                     }
 
@@ -427,8 +427,8 @@ namespace CodeImageViewer.Tools
             var X = miniMapRect.X;
             var Y = miniMapRect.Y;
 
-            var miniMsgWidth = miniMapRect.Width;
-            var miniMsgHeight = miniMapRect.Height;
+            var miniMapWidth = miniMapRect.Width;
+            var miniMapHeight = miniMapRect.Height;
 
             // The check uses the expandedMap view field even here; when it already shows the
             // current layer's file, the view is dropped and null is returned.
@@ -486,8 +486,8 @@ namespace CodeImageViewer.Tools
             var X = miniMapRect.X;
             var Y = miniMapRect.Y;
 
-            var miniMsgWidth = miniMapRect.Width;
-            var miniMsgHeight = miniMapRect.Height;
+            var miniMapWidth = miniMapRect.Width;
+            var miniMapHeight = miniMapRect.Height;
 
             // If the current view already shows the selected layer's file, the view is discarded
             // and null returned, which triggers the caller's fallback.
@@ -628,11 +628,11 @@ namespace CodeImageViewer.Tools
             var originalImageHeight = originalImageSize.Height;
             var originalImageWidth = originalImageSize.Width;
 
-            var X = LocationMiniMapInMap.Y;
-            var Y = minimap.Height;
+            var locationY = LocationMiniMapInMap.Y;
+            var minimapHeight = minimap.Height;
 
-            var X2 = LocationMiniMapInMap.X;
-            var Y2 = minimap.Width;
+            var locationX = LocationMiniMapInMap.X;
+            var minimapWidth = minimap.Width;
 
             // LocationMiniMapInMap is a field of struct type Rect, so its Height and Width can be
             // assigned in place; the X and Y position is left unchanged.
@@ -653,11 +653,11 @@ namespace CodeImageViewer.Tools
             // layer stays.
             if (sender.EditedImage.CurrentLayer.Name != "Layer 1")
             {
-                foreach (ImageLayer local in sender.EditedImage.Layers)
+                foreach (ImageLayer layer in sender.EditedImage.Layers)
                 {
-                    if (local.Name.Equals("Layer 1"))
+                    if (layer.Name.Equals("Layer 1"))
                     {
-                        sender.EditedImage.CurrentLayer = local;
+                        sender.EditedImage.CurrentLayer = layer;
                     }
                 }
             }
@@ -1176,8 +1176,8 @@ namespace CodeImageViewer.Tools
                 {
                     var x1 = start.Value.X;
                     var y1 = start.Value.Y;
-                    var x2 = position.Y;
-                    var y2 = position.X;
+                    var y2 = position.Y;
+                    var x2 = position.X;
 
                      
                     if(sender.EditedImage.Layers.Count == 2)
