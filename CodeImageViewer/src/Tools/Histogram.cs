@@ -164,7 +164,7 @@ namespace CodeImageViewer.Tools
         internal List<int> frequency = new List<int>();
         private List<int> collectionPoints = new List<int>();
         private readonly List<float> unorderedBins = new List<float>();
-        private readonly List<float> originalValues = new List<float>();
+        private readonly List<float> binCounts = new List<float>();
         private SortedDictionary<int, int> bins = new SortedDictionary<int, int>();
 
         private Bitmap binImage;
@@ -234,7 +234,7 @@ namespace CodeImageViewer.Tools
             foreach (var value in histogram.Values)
             {
                 frequency.Add(value);
-                originalValues.Add((float)value);
+                binCounts.Add((float)value);
             }
 
             if (histogram.Count > 0)
@@ -282,7 +282,7 @@ namespace CodeImageViewer.Tools
         public Color Color { get; internal set; }
 
         public List<int> X_Axis => collectionPoints;
-        public List<float> Y_Axis => originalValues;
+        public List<float> Y_Axis => binCounts;
         public List<float> Bins => unorderedBins;
     }
 }
