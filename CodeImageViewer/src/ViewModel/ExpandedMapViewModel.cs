@@ -467,8 +467,7 @@ namespace CodeImageViewer.ViewModel
             else
             {
                 Canvases.Add(this);
-                var canvs = Canvases[0];
-                CurrentCanvas = canvs;
+                CurrentCanvas = Canvases[0];
             }
 
             // The window area is the current image rectangle padded by 200 in each dimension. For
@@ -515,8 +514,7 @@ namespace CodeImageViewer.ViewModel
                 },
                 IsChanged = false
             };
-            var img = viewModelBox.EditedImage.CurrentLayer.Image;
-            ImageSelected = img;
+            ImageSelected = viewModelBox.EditedImage.CurrentLayer.Image;
             // displayRect is overwritten again by CreateDisplayingRect below, so the holder window
             // is sized from the image tab's client area.
             displayRect = rect;
