@@ -520,7 +520,7 @@ namespace CodeImageViewer.ViewModel
             displayRect = rect;
             if (viewModelBox != null && viewModelBox.File != null)
             {
-                var recImage = ImageHelper.CurrentImageRECT;
+                ApiHelper.RECT recImage;
                 CreateDisplayingRect(out recImage, out displayRect);
                 CreateImageBoxControl(fileExistsOpeningInBox, viewModelBox);
                 // The holder window is enlarged by 75 in height and 50 in width after it is shown.
@@ -556,7 +556,7 @@ namespace CodeImageViewer.ViewModel
         /// <returns>Whether exceptions were caught or not.</returns>
         public override string Open()
         {
-            FileInfo file = null;
+            FileInfo file;
             string fileName = "Closed";
             // A cancelled dialog returns "Closed" with no change.
             if (DialogHelper.ShowOpenFileDialog(out file))
