@@ -858,7 +858,7 @@ namespace CodeImageViewer.ViewModel
             string file = string.Empty;
             // The size in KB is kept as a decimal, e.g. 1536 bytes gives 1.5 KB and 2048 bytes
             // gives 2 KB. Only an empty file takes the bytes branch, giving "0 bytes".
-            var fileSize = info.Length > 0 ? (decimal)((decimal)info.Length / 1024) : 0;
+            var fileSize = info.Length > 0 ? (decimal)info.Length / 1024 : 0;
             if (fileSize <= 0.0m)
             {
                 file += string.Format("<fileName>{0}</fileName>\r\n<fileSize>{1} bytes</fileSize>\r\n", info.FullName, info.Length);
