@@ -423,7 +423,7 @@ namespace CodeImageViewer.ViewModel
             // method sets that reference to this instance near its end. So the first call loads
             // through OpenFileFromExtendedMode and later calls on the same instance load through
             // OpenCopy.
-            bool createProperty = this == ViewModelLocator.CanvasViewModel ? false : true;
+            bool openInExtendedMode = this == ViewModelLocator.CanvasViewModel ? false : true;
             bool fileExistsOpeningInBox = false;
 
             // A missing path returns a canvas with no image and changes nothing else.
@@ -487,7 +487,7 @@ namespace CodeImageViewer.ViewModel
                 rect.Height = miRec.Bottom - miRec.Top + 200;
             }
 
-            var editedImage = createProperty == true ? ImageHelper.OpenFileFromExtendedMode(svFile) : ImageHelper.OpenCopy(svFile, false);
+            var editedImage = openInExtendedMode == true ? ImageHelper.OpenFileFromExtendedMode(svFile) : ImageHelper.OpenCopy(svFile, false);
             // A failed load returns a canvas with no image, before the new canvas is created or
             // added.
             if(editedImage == null )
@@ -531,7 +531,7 @@ namespace CodeImageViewer.ViewModel
 
             }
             // Marks this instance as the locator's canvas view model, which switches the load path
-            // of the next call (see createProperty).
+            // of the next call (see openInExtendedMode).
             ViewModelLocator.CanvasViewModel = this;
             var images = ImageHelper.GetImagesQueue();
             if (images != null && images.Count > 0 )
@@ -855,19 +855,19 @@ namespace CodeImageViewer.ViewModel
             }
             // The tagged "<fileName>" and "<fileSize>" lines built here are what
             // GetExistingImageProperties later splits cached text on.
-            string file = string.Empty;
+            string fileProperties = string.Empty;
             // The size in KB is kept as a decimal, e.g. 1536 bytes gives 1.5 KB and 2048 bytes
             // gives 2 KB. Only an empty file takes the bytes branch, giving "0 bytes".
             var fileSize = info.Length > 0 ? (decimal)info.Length / 1024 : 0;
             if (fileSize <= 0.0m)
             {
-                file += string.Format("<fileName>{0}</fileName>\r\n<fileSize>{1} bytes</fileSize>\r\n", info.FullName, info.Length);
+                fileProperties += string.Format("<fileName>{0}</fileName>\r\n<fileSize>{1} bytes</fileSize>\r\n", info.FullName, info.Length);
             }
             else
             {
-                file += string.Format("<fileName>{0}</fileName>\r\n<fileSize>{1} KB</fileSize>\r\n", info.FullName, fileSize);
+                fileProperties += string.Format("<fileName>{0}</fileName>\r\n<fileSize>{1} KB</fileSize>\r\n", info.FullName, fileSize);
             }
-            return file;
+            return fileProperties;
         }
         #endregion ImageUtilityMethods
 
