@@ -553,7 +553,7 @@ namespace CodeImageViewer.ViewModel
         /// Opens a selected file with openfile dialog to load the content from the
         /// selected file.
         /// </summary>
-        /// <returns>Whether exceptions were caught or not.</returns>
+        /// <returns>The opened file's full path, or "Closed".</returns>
         public override string Open()
         {
             FileInfo file;
