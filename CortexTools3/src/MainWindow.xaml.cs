@@ -230,7 +230,7 @@ namespace CortexTools3
 			// LanguageDisplayedSelected text block created here.
 			this.InitializeComponent();
 			StateChanged += MainWindowStateChangeRaised;
-			PropertyChanged += new PropertyChangedEventHandler(MainWindowPropertyChanged);
+			PropertyChanged += MainWindowPropertyChanged;
 			GetCurrentLanguageTwoLetterCaps();
 			// PerformStartupSetup checks DataContext for null, so its own view model is only built
 			// when nothing has been assigned here.
@@ -586,7 +586,7 @@ namespace CortexTools3
 			// has a target.
 			if (PropertyChanged == null)
 			{
-				PropertyChanged += new PropertyChangedEventHandler(MainWindowPropertyChanged);
+				PropertyChanged += MainWindowPropertyChanged;
 			}
 
 			// ReSharper disable once UseNullPropagation
