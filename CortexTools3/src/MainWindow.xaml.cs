@@ -51,7 +51,6 @@ using Path = System.IO.Path;
 using Window = System.Windows.Window;
 using DirectoryInfo = System.IO.DirectoryInfo;
 using File = System.IO.File;
-using WinIOPath = System.IO.Path;
 using System.Linq;
 using Serilog;
 
