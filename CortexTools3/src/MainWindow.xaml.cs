@@ -885,8 +885,7 @@ namespace CortexTools3
 			if (!expressionDictionary.ContainsKey(expression))
 			{
 				// Get the name from the expression
-				var info = TypeExtensions<string>.GetProperty(expression);
-				var propertyName = info;
+				var propertyName = TypeExtensions<string>.GetProperty(expression);
 
 				expressionDictionary.Add(expression, propertyName);
 			}
