@@ -1109,24 +1109,24 @@ namespace CortexTools3
 		}
 
 		/// <summary>Shows the hide menu.</summary>
-		/// <param name="Storyboard">The storyboard.</param>
+		/// <param name="storyboardKey">The storyboard.</param>
 		/// <param name="btnHide">The BTN hide.</param>
 		/// <param name="btnShow">The BTN show.</param>
 		/// <param name="pnl">The PNL.</param>
-		private void ShowHideMenu(string Storyboard, Button btnHide, Button btnShow, StackPanel pnl)
+		private void ShowHideMenu(string storyboardKey, Button btnHide, Button btnShow, StackPanel pnl)
 		{
 			// The storyboards come from the window resources and animate the panel Width to 200 or
 			// 0 over 0.3 seconds.
-			var sb = this.Resources[Storyboard] as Storyboard;
+			var sb = this.Resources[storyboardKey] as Storyboard;
 
 			// Showing swaps the buttons at once, while hiding swaps them only after the animation
 			// completes, so the show button never appears over a half-open panel.
-			if (Storyboard.Contains("Show"))
+			if (storyboardKey.Contains("Show"))
 			{
 				btnHide.Visibility = Visibility.Visible;
 				btnShow.Visibility = Visibility.Hidden;
 			}
-			else if (Storyboard.Contains("Hide"))
+			else if (storyboardKey.Contains("Hide"))
 			{
 				// The Completed handler attached on each hide removes itself when it runs.
 				EventHandler hidden = null;
@@ -1214,10 +1214,10 @@ namespace CortexTools3
 			}
 
 			// Remove the window message hook when closed
-			var h1 = new WindowInteropHelper(this).Handle;
-			if (h1 != IntPtr.Zero)
+			var hwnd = new WindowInteropHelper(this).Handle;
+			if (hwnd != IntPtr.Zero)
 			{
-				HwndSource.FromHwnd(h1)?.RemoveHook(this.WndProc);
+				HwndSource.FromHwnd(hwnd)?.RemoveHook(this.WndProc);
 			}
 
 			// Cached files are deleted only when the application uses explicit shutdown.
