@@ -159,8 +159,7 @@ namespace CodeImageViewer.View
             // cleared again by ZoomDoingAnimatedSnapTo.
             if (start != null)
             {
-                var startValue = (Point) start;
-                origContentMouseDownPoint = startValue;
+                origContentMouseDownPoint = (Point) start;
             }
             mouseHandlingMode = MouseHandlingMode.Zooming;
         }
@@ -525,8 +524,7 @@ namespace CodeImageViewer.View
              // either way.
              if (start != null)
             {
-                var startValue = (Point) start;
-                origRect = startValue;
+                origRect = (Point) start;
                 start = null;
             }
             // With a view model present and no scroll bar mode, every release forwards to the
@@ -561,7 +559,7 @@ namespace CodeImageViewer.View
 
                 var rect = new System.Drawing.Rectangle
                 {
-                    Location = new System.Drawing.Point(pointForRect.X, pointForRect.Y),
+                    Location = pointForRect,
                     Width = size.Width,
                     Height = size.Height,
                 };
@@ -715,7 +713,7 @@ namespace CodeImageViewer.View
                     }
                     else
                     {
-                        start = new Point(p.X,p.Y);
+                        start = p;
                         mouseHandlingMode = MouseHandlingMode.Panning;
                     }
                 }
@@ -892,8 +890,7 @@ namespace CodeImageViewer.View
         {
             var originalImage = ImageHelper.OpenCopy(new System.IO.FileInfo(currentCanvas.EditedImage.FullName), true);
             SelectionCanvas.SetBackupFileName(originalImage.FullName);
-            var BACKIMAGE = new Bitmap(originalImage.FullName);
-            SelectionCanvas.SetBackBMP(BACKIMAGE);
+            SelectionCanvas.SetBackBMP(new Bitmap(originalImage.FullName));
             ViewModelLocator.PropertiesViewModel.CurrentProperties = string.Empty;
             return SelectionCanvas.GetSelectImageForm();
         }
@@ -920,10 +917,9 @@ namespace CodeImageViewer.View
 
         private Point CheckForOutCtrlClick(object sender, Point position)
         {
-            var tempPosition = position;
             // Only zoom control senders are checked. Other senders get the point back unchanged.
             if (sender is ZoomAndPanControl)
-                position = HandleOutOfCtrlClick(sender, tempPosition);
+                position = HandleOutOfCtrlClick(sender, position);
             return position;
         }
 
@@ -996,8 +992,7 @@ namespace CodeImageViewer.View
             var offsetIncrement = scroller.ContentVerticalOffset;
             if (e.Delta > 0 && offsetIncrement.CompareTo(position.Y) < 0)
             {
-                var markForIncrement = -e.Delta;
-                offsetIncrement += markForIncrement;
+                offsetIncrement += -e.Delta;
                 if (offsetIncrement > 0)
                     position.Y = offsetIncrement;
                 else
@@ -1005,8 +1000,7 @@ namespace CodeImageViewer.View
             }
             else if (e.Delta < 0)
             {
-                var markForIncrement = -e.Delta;
-                offsetIncrement += markForIncrement;
+                offsetIncrement += -e.Delta;
                 if (offsetIncrement > position.Y)
                     position.Y = offsetIncrement;
             }
@@ -1228,11 +1222,9 @@ namespace CodeImageViewer.View
         {
             var offset = senderControl.VerticalOffset;
             var mousePoint = zoomAndPanControl.PointFromScreen(mouseUpPoint);
-            var defaultHeight = mouseUpPoint.Y;
             if (offset >= 0)
             {
-                var scrollValue = defaultHeight;
-                senderControl.SetVerticalOffset(scrollValue);
+                senderControl.SetVerticalOffset(mouseUpPoint.Y);
                 senderControl.ScrollOwner.ScrollToVerticalOffset(senderControl.VerticalOffset);
             }
             return mouseUpPoint;
@@ -1245,11 +1237,9 @@ namespace CodeImageViewer.View
         {
             var offset = senderControl.HorizontalOffset;
             var mousePt = zoomAndPanControl.PointFromScreen(mousePoint);
-            var defaultWidth = mousePoint.X;
             if (offset >= 0)
             {
-                var scrollValue = defaultWidth;
-                senderControl.SetHorizontalOffset(scrollValue);
+                senderControl.SetHorizontalOffset(mousePoint.X);
                 senderControl.ScrollOwner.ScrollToHorizontalOffset(senderControl.HorizontalOffset);
             }
             return mousePoint;
