@@ -245,9 +245,9 @@ namespace CodeImageViewer.View
             // Both anchors are reset to the current pointer before the offsets are read.
             origZoomAndPanControlMouseDownPoint = e.GetPosition(zoomAndPanControl);
             origContentMouseDownPoint = e.GetPosition(content);
-            Vector oldDirection = e.GetPosition(content) - origContentMouseDownPoint;
-            zoomAndPanControl.ContentOffsetX -= oldDirection.X;
-            zoomAndPanControl.ContentOffsetY -= oldDirection.Y;
+            Vector dragOffset = e.GetPosition(content) - origContentMouseDownPoint;
+            zoomAndPanControl.ContentOffsetX -= dragOffset.X;
+            zoomAndPanControl.ContentOffsetY -= dragOffset.Y;
             // The image-size pass runs only when both content offsets are exactly zero.
             if (!zoomAndPanControl.ContentOffsetX.Equals(0) || !zoomAndPanControl.ContentOffsetY.Equals(0))
                 return;
@@ -376,11 +376,11 @@ namespace CodeImageViewer.View
             // rectangle's width differs from the anchor X, and stores that width there. Example: a
             // rectangle 300 wide with anchor X 120 sets anchor X to 300, clears the mode and
             // handles the event; a second click on the same rectangle then changes nothing.
-            var yValue = (e.OriginalSource as Rectangle).ActualHeight;
-            var xValue = (e.OriginalSource as Rectangle).ActualWidth;
-            if (yValue != SCROLLBARWIDTH || xValue == origContentMouseDownPoint.X)
+            var height = (e.OriginalSource as Rectangle).ActualHeight;
+            var width = (e.OriginalSource as Rectangle).ActualWidth;
+            if (height != SCROLLBARWIDTH || width == origContentMouseDownPoint.X)
                 return;
-            origContentMouseDownPoint.X = xValue;
+            origContentMouseDownPoint.X = width;
             mouseHandlingMode = MouseHandlingMode.None;
             ChangeCursorToArrowCursor(sender, e);
             e.Handled = true;
@@ -388,13 +388,12 @@ namespace CodeImageViewer.View
 
         private void ScrollerHandleVerticalScrollBarMovement(object sender, MouseButtonEventArgs e)
         {
-            // The mirror of the horizontal check, with the local names reversed: xValue holds the
-            // height and yValue the width, and a width of 17 marks the vertical bar.
-            var xValue = (e.OriginalSource as Rectangle).ActualHeight;
-            var yValue = (e.OriginalSource as Rectangle).ActualWidth;
-            if (yValue != SCROLLBARHEIGHT || xValue == origContentMouseDownPoint.Y)
+            // The mirror of the horizontal check: a width of 17 marks the vertical bar.
+            var height = (e.OriginalSource as Rectangle).ActualHeight;
+            var width = (e.OriginalSource as Rectangle).ActualWidth;
+            if (width != SCROLLBARHEIGHT || height == origContentMouseDownPoint.Y)
                 return;
-            origContentMouseDownPoint.Y = xValue;
+            origContentMouseDownPoint.Y = height;
             mouseHandlingMode = MouseHandlingMode.None;
             ChangeCursorToArrowCursor(sender, e);
             e.Handled = true;
@@ -428,9 +427,9 @@ namespace CodeImageViewer.View
             // under the pointer, so the pointer's content position returns to the anchor. Example:
             // anchor (100,50) and pointer (110,45) lower the X offset by 10 and raise the Y offset
             // by 5.
-            Vector oldDirection = e.GetPosition(content) - origContentMouseDownPoint;
-            zoomAndPanControl.ContentOffsetX -= oldDirection.X;
-            zoomAndPanControl.ContentOffsetY -= oldDirection.Y;
+            Vector dragOffset = e.GetPosition(content) - origContentMouseDownPoint;
+            zoomAndPanControl.ContentOffsetX -= dragOffset.X;
+            zoomAndPanControl.ContentOffsetY -= dragOffset.Y;
             e.Handled = true;
         }
 
@@ -518,13 +517,13 @@ namespace CodeImageViewer.View
 
         private void editedImage_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            var origRect = new Point();
+            var mouseDownPoint = new Point();
             var model = DataContext as CanvasViewModel;
-             // origRect stays (0,0) when no press is pending. The pending point is consumed here
+             // mouseDownPoint stays (0,0) when no press is pending. The pending point is consumed here
              // either way.
              if (start != null)
             {
-                origRect = (Point) start;
+                mouseDownPoint = (Point) start;
                 start = null;
             }
             // With a view model present and no scroll bar mode, every release forwards to the
@@ -581,7 +580,7 @@ namespace CodeImageViewer.View
                     if (mouseButtonDown != MouseButton.Left)
                         PanToPosition(e.GetPosition(editedImage));
                     else
-                        HandlePanningMovement(origRect,e.GetPosition(editedImage));
+                        HandlePanningMovement(mouseDownPoint,e.GetPosition(editedImage));
                 }
                 zoomAndPanControl.ReleaseMouseCapture();
                 mouseHandlingMode = MouseHandlingMode.None;
@@ -673,7 +672,7 @@ namespace CodeImageViewer.View
             this.origZoomAndPanControlMouseDownPoint = e.GetPosition(zoomAndPanControl);
             // Keeps the previous anchor so the new press can be compared with it after the field
             // is overwritten.
-            var origContentMouseDownPoint = this.origContentMouseDownPoint;
+            var previousContentMouseDownPoint = this.origContentMouseDownPoint;
             this.origContentMouseDownPoint = e.GetPosition(content);
             if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0 && (e.ChangedButton == MouseButton.Left || e.ChangedButton == MouseButton.Right))
             {
@@ -699,15 +698,15 @@ namespace CodeImageViewer.View
                     // a change in X only selects horizontal mode. Example: old (50,40) and new
                     // (50,90) scroll vertically with Y 50. A change in both or neither stores a
                     // pending start and pans.
-                    if (origContentMouseDownPoint.Y.CompareTo(p.Y) != 0 && origContentMouseDownPoint.X.CompareTo(p.X) == 0)
+                    if (previousContentMouseDownPoint.Y.CompareTo(p.Y) != 0 && previousContentMouseDownPoint.X.CompareTo(p.X) == 0)
                     {
-                        p.Y -= origContentMouseDownPoint.Y;
+                        p.Y -= previousContentMouseDownPoint.Y;
                         mouseHandlingMode = MouseHandlingMode.UsingVScrollBar;
                         MovementUpOrDown(p, sender as ZoomAndPanControl);
                     }
-                    else if (origContentMouseDownPoint.X.CompareTo(p.X) != 0 && origContentMouseDownPoint.Y.CompareTo(p.Y) == 0)
+                    else if (previousContentMouseDownPoint.X.CompareTo(p.X) != 0 && previousContentMouseDownPoint.Y.CompareTo(p.Y) == 0)
                     {
-                        p.X -= origContentMouseDownPoint.X;
+                        p.X -= previousContentMouseDownPoint.X;
                         mouseHandlingMode = MouseHandlingMode.UsingHScrollBar;
                         MovementLeftOrRight(p, sender as ZoomAndPanControl);
                     }
@@ -929,9 +928,9 @@ namespace CodeImageViewer.View
             // follows the pointer.
             if (mouseHandlingMode == MouseHandlingMode.Panning)
             {
-                Vector oldDirection = e.GetPosition(content) - origContentMouseDownPoint;
-                zoomAndPanControl.ContentOffsetX -= oldDirection.X;
-                zoomAndPanControl.ContentOffsetY -= oldDirection.Y;
+                Vector dragOffset = e.GetPosition(content) - origContentMouseDownPoint;
+                zoomAndPanControl.ContentOffsetX -= dragOffset.X;
+                zoomAndPanControl.ContentOffsetY -= dragOffset.Y;
                 e.Handled = true;
                 return;
             }
@@ -989,20 +988,20 @@ namespace CodeImageViewer.View
             ResetAllScrollbarProperties();
             var p = e.GetPosition(content);
             p.Y += e.Delta;
-            var offsetIncrement = scroller.ContentVerticalOffset;
-            if (e.Delta > 0 && offsetIncrement.CompareTo(position.Y) < 0)
+            var verticalOffset = scroller.ContentVerticalOffset;
+            if (e.Delta > 0 && verticalOffset.CompareTo(position.Y) < 0)
             {
-                offsetIncrement += -e.Delta;
-                if (offsetIncrement > 0)
-                    position.Y = offsetIncrement;
+                verticalOffset += -e.Delta;
+                if (verticalOffset > 0)
+                    position.Y = verticalOffset;
                 else
                     position.Y = 0;
             }
             else if (e.Delta < 0)
             {
-                offsetIncrement += -e.Delta;
-                if (offsetIncrement > position.Y)
-                    position.Y = offsetIncrement;
+                verticalOffset += -e.Delta;
+                if (verticalOffset > position.Y)
+                    position.Y = verticalOffset;
             }
             else if (position.Y > e.Delta)
                 position.Y += -e.Delta;
