@@ -103,11 +103,11 @@ namespace CodeImageViewer.Tools
                 Mouse.SetCursor(Cursors.Hand);
                 dragging = true;
                 cropping = true;
-                System.Windows.Point imgPoint = start.Value;
+                System.Windows.Point imgPoint;
                 // Turns the left press into an image point and a screen point. DrawSelectionFrame
                 // then records a frame from start to that screen point, before endW is reset to
                 // the raw press position further down.
-                GetImageAndScreenPoints(sender, new System.Windows.Point(position.X, position.Y), out imgPoint, out startW);
+                GetImageAndScreenPoints(sender, position, out imgPoint, out startW);
                 end = imgPoint;
                 endW = startW;
                 DrawSelectionFrame();
@@ -150,8 +150,7 @@ namespace CodeImageViewer.Tools
                     scopeTool.SetupExpandedMapViewFromLastLayer(sender, position);
                 if (sender.Canvases.Count.Equals(0))
                 {
-                    var shotName = sender.CurrentCanvas.EditedImage.FullName;
-                    NameReset = "name reset :" + shotName;
+                    NameReset = "name reset :" + sender.CurrentCanvas.EditedImage.FullName;
                 }
 
                 leftEndPosition = position;
@@ -329,7 +328,7 @@ namespace CodeImageViewer.Tools
             int minSize = 10;
             System.Drawing.Rectangle rectangeForKaleidoscopeDrawing = new
                 System.Drawing.Rectangle(new System.Drawing.Point((int)startPosition.X, (int)startPosition.Y),
-                    new System.Drawing.Size((int)minSize, (int)minSize));
+                    new System.Drawing.Size(minSize, minSize));
 
             // In this case the end turns into sizes, with each size below 10 raised to 10. The
             // start moves to 10 above and left of the pointer and replaces the pointer. Example:
