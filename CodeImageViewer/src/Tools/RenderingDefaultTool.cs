@@ -371,7 +371,7 @@ namespace CodeImageViewer.Tools
             var width = thumb.ActualWidth;
             var position = e.GetPosition(thumb);
 
-            if (height == 17)
+            if (height == SCROLLBARHEIGHT)
             {
                 thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
@@ -393,7 +393,7 @@ namespace CodeImageViewer.Tools
             var width = thumb.ActualWidth;
             var position = e.GetPosition(thumb);
 
-            if (width == 17)
+            if (width == SCROLLBARWIDTH)
             {
                 thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
@@ -597,7 +597,7 @@ namespace CodeImageViewer.Tools
             var width = thumb.ActualWidth;
             var position = e.GetPosition(thumb);
 
-            if ((previousCoordinates.X > position.X) && (height == 17))
+            if ((previousCoordinates.X > position.X) && (height == SCROLLBARHEIGHT))
             {
                 thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
@@ -617,7 +617,7 @@ namespace CodeImageViewer.Tools
             var width = thumb.ActualWidth;
             var position = e.GetPosition(thumb);
 
-            if ((previousCoordinates.Y > position.Y) && (width == 17))
+            if ((previousCoordinates.Y > position.Y) && (width == SCROLLBARWIDTH))
             {
                 thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
