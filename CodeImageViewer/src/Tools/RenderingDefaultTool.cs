@@ -366,14 +366,14 @@ namespace CodeImageViewer.Tools
         private static bool HandleRepeatButtonHorizontalMove(MouseEventArgs e)
         {
             bool eventHandled = false;
-            var thumb = e.OriginalSource as RepeatButton;
-            var height = thumb.ActualHeight;
-            var width = thumb.ActualWidth;
-            var position = e.GetPosition(thumb);
+            var repeatButton = e.OriginalSource as RepeatButton;
+            var height = repeatButton.ActualHeight;
+            var width = repeatButton.ActualWidth;
+            var position = e.GetPosition(repeatButton);
 
             if (height == SCROLLBARHEIGHT)
             {
-                thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
+                repeatButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
             }
 
@@ -388,14 +388,14 @@ namespace CodeImageViewer.Tools
         {
             bool eventHandled = false;
 
-            var thumb = e.OriginalSource as RepeatButton;
-            var height = thumb.ActualHeight;
-            var width = thumb.ActualWidth;
-            var position = e.GetPosition(thumb);
+            var repeatButton = e.OriginalSource as RepeatButton;
+            var height = repeatButton.ActualHeight;
+            var width = repeatButton.ActualWidth;
+            var position = e.GetPosition(repeatButton);
 
             if (width == SCROLLBARWIDTH)
             {
-                thumb.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
+                repeatButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Up));
                 eventHandled = true;
             }
             return eventHandled;
@@ -631,19 +631,19 @@ namespace CodeImageViewer.Tools
         /// checked axis snaps to 0, so 1.4 becomes 0 while 1.0 and 2.0 stay. Both offsets and the
         /// last press or release point are then copied into the fields.
         /// </summary>
-        private void GetZoomOrPanInformation(MouseEventArgs e, string message)
+        private void GetZoomOrPanInformation(MouseEventArgs e, string direction)
         {
             if (!(e.OriginalSource is ZoomAndPan.ZoomAndPanControl))
                 return;
 
             var control = (e.OriginalSource as ZoomAndPan.ZoomAndPanControl);
-            if (message == "vertical")
+            if (direction == "vertical")
                 if ((control.ContentOffsetX > 1) && (control.ContentOffsetX < 2))
                     control.ContentOffsetX = 0;
 
             contentOffsetX = control.ContentOffsetX;
 
-            if (message == "horizontal")
+            if (direction == "horizontal")
                 if ((control.ContentOffsetY > 1) && (control.ContentOffsetY < 2))
                     control.ContentOffsetY = 0;
 
