@@ -5,7 +5,7 @@
  * image's size in device-independent units is its size in pixels; files are read whole, so none
  * stays locked. Temp copies made by OpenCopy are queued for the expanded map views to delete. It
  * also keeps the gray bytes of the image last opened, which the histograms read through
- * FileInfo(), and the current image and image tab rectangles.
+ * GrayPixels(), and the current image and image tab rectangles.
  */
 using System;
 using System.Collections.Concurrent;
@@ -130,7 +130,7 @@ namespace CodeImageViewer
         /// <summary>
         /// The 8-bit gray pixels, row by row, of the image opened or copied last.
         /// </summary>
-        public static byte[] FileInfo()
+        public static byte[] GrayPixels()
         {
             return lastImageData;
         }

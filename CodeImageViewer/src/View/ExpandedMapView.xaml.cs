@@ -57,7 +57,7 @@ namespace CodeImageViewer.View {
         CanvasViewModel currentCanvas = new CanvasViewModel(null);
         #region These need access by testing code so no modifiers
         /// <summary>
-        /// Refreshed from ImageHelper.FileInfo() each time the holder window is set up or its
+        /// Refreshed from ImageHelper.GrayPixels() each time the holder window is set up or its
         /// selection changes.
         /// </summary>
         byte[] currentImageData = new byte[0];
@@ -254,7 +254,7 @@ namespace CodeImageViewer.View {
             expandedMap.SelectionMode = Cyotek.Windows.Forms.ImageBoxSelectionMode.Zoom;
             expandedMap.AllowClickZoom = true;
             Image img = expandedMap.Image;
-            currentImageData = ImageHelper.FileInfo();
+            currentImageData = ImageHelper.GrayPixels();
             // The scroll size is captured before and after AdjustBoxLayoutSelection; if either
             // dimension is unchanged, the window sizes itself to its content.
             expandedMap.SelectionRegion = new RectangleF(0, 0, img.Width, img.Height);
@@ -268,7 +268,7 @@ namespace CodeImageViewer.View {
             if ((DataContext != null && DataContext is CanvasViewModel)) {
                 // An open histogram is closed, and the field is then replaced by the new window.
                 CheckForWndOpenToClose(histogramWnd);
-                histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), current, ImageHelper.FileInfo());
+                histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), current, ImageHelper.GrayPixels());
                 histogramWnd.Closing += HistogramWnd_Closing;
                 string imageFilename = (DataContext as CanvasViewModel).EditedImage.FullName;
                 // Because && binds tighter than ||, this reads as (same non-empty file as last
@@ -349,7 +349,7 @@ namespace CodeImageViewer.View {
             expandedMap.AllowClickZoom = true;
             Image img = expandedMap.Image;
             expandedRegion = expandedMap.SelectionRegion;
-            currentImageData = ImageHelper.FileInfo();
+            currentImageData = ImageHelper.GrayPixels();
             System.Drawing.Size size = expandedMap.AutoScrollMinSize;
             expandedMap.AdjustBoxLayoutSelection();
             if (size.Width == expandedMap.AutoScrollMinSize.Width ||
@@ -509,7 +509,7 @@ namespace CodeImageViewer.View {
             size.Width = selectedImage.Width;
 
             CheckForWndOpenToClose(histogramWnd);
-            histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), size, ImageHelper.FileInfo());
+            histogramWnd = new HistogramCtrl.HistogramCtrl((DataContext as CanvasViewModel), size, ImageHelper.GrayPixels());
             histogramWnd.Closing += HistogramWnd_Closing;
             histogramWnd.Title = "Selected Region Histogram";
             histogramWnd.Show();

@@ -62,7 +62,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         /// </summary>
         private CanvasViewModel currentCanvas = new CanvasViewModel(null);
         /// <summary>
-        /// Refreshed from ImageHelper.FileInfo() each time the window is set up and each time a
+        /// Refreshed from ImageHelper.GrayPixels() each time the window is set up and each time a
         /// handled selection change occurs.
         /// </summary>
         private byte[] currentImageData = new byte[] { };
@@ -240,7 +240,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             image.SelectionMode = ImageBoxSelectionMode.Zoom;
             image.AllowClickZoom = true;
             DrawingImage temp = image.Image;
-            currentImageData = ImageHelper.FileInfo();
+            currentImageData = ImageHelper.GrayPixels();
 
             image.SelectionRegion = new RectangleF(0, 0, temp.Width, temp.Height);
             System.Drawing.Size sizeCheck = image.AutoScrollMinSize;
@@ -258,7 +258,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             {
                 // This may be ok to stay here, but consider where we can actually create this...
                 CheckForWndOpenToClose(histogramWnd);
-                histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, checkDesireSize, ImageHelper.FileInfo());
+                histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, checkDesireSize, ImageHelper.GrayPixels());
                 histogramWnd.Closing += HistogramWnd_Closing;
                 string name = (DataContext as CanvasViewModel).EditedImage.FullName;
 
@@ -342,7 +342,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
         /// </summary>
         private void HandleExpandedMapSelectedRegionChange()
         {
-            currentImageData = ImageHelper.FileInfo();
+            currentImageData = ImageHelper.GrayPixels();
             System.Windows.Size size = holderWnd.DesiredSize;
             if (DataContext != null && DataContext is CanvasViewModel)
             {
@@ -550,7 +550,7 @@ namespace CodeImageViewer.View.ExpandedMapCtrl
             originalHolderSize.Width = selectedImage.Width;
 
             CheckForWndOpenToClose(histogramWnd);
-            histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, originalHolderSize, ImageHelper.FileInfo());
+            histogramWnd = new HistogramCtrl.HistogramCtrl(DataContext as CanvasViewModel, originalHolderSize, ImageHelper.GrayPixels());
             histogramWnd.Closing += HistogramWnd_Closing;
             histogramWnd.Title = "Select a Region To Zoom; ";
             histogramWnd.Show();
