@@ -423,7 +423,7 @@ namespace CodeImageViewer.ViewModel
             // method sets that reference to this instance near its end. So the first call loads
             // through OpenFileFromExtendedMode and later calls on the same instance load through
             // OpenCopy.
-            bool openInExtendedMode = this == ViewModelLocator.CanvasViewModel ? false : true;
+            bool openInExtendedMode = this != ViewModelLocator.CanvasViewModel;
             bool fileExistsOpeningInBox = false;
 
             // A missing path returns a canvas with no image and changes nothing else.
@@ -487,7 +487,7 @@ namespace CodeImageViewer.ViewModel
                 rect.Height = miRec.Bottom - miRec.Top + 200;
             }
 
-            var editedImage = openInExtendedMode == true ? ImageHelper.OpenFileFromExtendedMode(svFile) : ImageHelper.OpenCopy(svFile, false);
+            var editedImage = openInExtendedMode ? ImageHelper.OpenFileFromExtendedMode(svFile) : ImageHelper.OpenCopy(svFile, false);
             // A failed load returns a canvas with no image, before the new canvas is created or
             // added.
             if(editedImage == null )
@@ -986,7 +986,7 @@ namespace CodeImageViewer.ViewModel
             {
                 // After CurrentAppClosing has dropped the window, a new one is made and the flag
                 // is recomputed from whether this instance has a file.
-                fileExistsOpeningInBox = file != null ? true : false;
+                fileExistsOpeningInBox = file != null;
                 holderWnd = new ImageBoxHolderWindow();
             }
             // A shown holder window is closed before a new one replaces it.
