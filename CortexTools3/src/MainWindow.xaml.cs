@@ -1322,7 +1322,7 @@ namespace CortexTools3
 			{
 				// ReSharper disable once PossibleNullReferenceException
 				(sender as Button).ContextMenu.IsEnabled = true;
-				(sender as Button).ContextMenu.PlacementTarget = (UIElement)(sender as Button);
+				(sender as Button).ContextMenu.PlacementTarget = sender as Button;
 				(sender as Button).ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
 				(sender as Button).ContextMenu.IsOpen = true;
 			}
