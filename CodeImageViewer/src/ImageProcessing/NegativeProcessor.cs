@@ -18,10 +18,7 @@ namespace CodeImageViewer.ImageProcessing
         /// The effect is created on the first Process call and that one instance is reused for
         /// every later call on this processor.
         /// </summary>
-        Lazy<Effect> effect = new Lazy<Effect>(() =>
-        {
-            return (new NegativeEffect());
-        });
+        Lazy<Effect> effect = new Lazy<Effect>(() => new NegativeEffect());
 
         public override void Process(EditedImage image)
         {
